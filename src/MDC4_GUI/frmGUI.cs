@@ -1460,9 +1460,9 @@ namespace MDC4_GUI
             if (mpCurrentPage != null)
             {
                 mpCurrentPage.MenuControl.Checked = false;
-                foreach (clsVisual vControl in mpCurrentPage.List)
+                foreach (clsVisual vOldControl in mpCurrentPage.List)
                 {
-                    vControl.Control = null;
+                    vOldControl.Control = null;
                 }
             }
             colPageParameters.Clear();

@@ -31,10 +31,10 @@ namespace MDC4_GUI
         /// </summary>
         private void cmdLogin_Click(object sender, EventArgs e)
         {
+            LoginNew.blnLoginRequest = true;    //Indicate that user wants to login
             this.DialogResult = DialogResult.OK;
             // DialogResult is set before Close so that frmLogin_FormClosing sees OK and copies the
             // data.
-            LoginNew.blnLoginRequest = true;    //Indicate that user wants to login
             Close();
         }
 

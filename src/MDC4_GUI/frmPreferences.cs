@@ -78,7 +78,7 @@ namespace MDC4_GUI
             string strPath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
 
             //Get available ports
-            if (Environment.OSVersion.Platform != PlatformID.WinCE)
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
                 strPorts = Win32.GetSerialPorts();          //Win32 function
             }

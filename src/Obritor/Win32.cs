@@ -129,6 +129,7 @@ namespace Obritor
         public const int TB_AUTOSIZE = 1057;
         public const int TB_SETBITMAPSIZE = 1056;
         public const int TB_SETBUTTONWIDTH = 1083;
+        public const int LOGPIXELSY = 90;
 
 
         [DllImport("gdi32.dll", CharSet = CharSet.Auto, EntryPoint = "GetDeviceCaps", SetLastError = true)]

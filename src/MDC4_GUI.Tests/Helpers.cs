@@ -1,0 +1,151 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+
+namespace MDC4_GUI.Tests
+{
+    /// <summary>
+    /// Test helpers: a registry of the tests' own, the main form built as Program.Main builds it,
+    /// private members reached by reflection, and message boxes answered by a timer.
+    /// </summary>
+    static class Gui
+    {
+        public static readonly string Dir = Path.GetDirectoryName(new Uri(typeof(frmGUI).Assembly.CodeBase).LocalPath);
+
+        static Gui()
+        {
+            // Mono keeps HKEY_CURRENT_USER under this folder; the tests never touch the user's own.
+            string strRegistry = Path.Combine(Path.GetTempPath(), "mdc4-tests-registry-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", strRegistry);
+        }
+
+        public static void ClearRegistry()
+        {
+            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"Software\SliderConfigurator", false);
+        }
+
+        /// <summary>Builds and shows the main form as Program.Main does.</summary>
+        public static frmGUI Start()
+        {
+            Globals.fGUI = new frmGUI();
+            Globals.fGUI.Show();
+            Pump(100);
+            return Globals.fGUI;
+        }
+
+        /// <summary>
+        /// Closes the form and lets Mono finish the close, which would otherwise reach the next
+        /// form the tests build.
+        /// </summary>
+        public static void Stop(Form fForm)
+        {
+            fForm.Close();
+            Pump(200);
+        }
+
+        /// <summary>Runs the message loop for the given time, so timers tick.</summary>
+        public static void Pump(int iMilliseconds)
+        {
+            DateTime dtEnd = DateTime.Now.AddMilliseconds(iMilliseconds);
+            do
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(5);
+            } while (DateTime.Now < dtEnd);
+        }
+
+        /// <summary>Pumps until the condition holds; false after the timeout.</summary>
+        public static bool WaitFor(Func<bool> fCondition, int iMilliseconds = 10000)
+        {
+            DateTime dtEnd = DateTime.Now.AddMilliseconds(iMilliseconds);
+            while (!fCondition())
+            {
+                if (DateTime.Now > dtEnd) return false;
+                Pump(10);
+            }
+            return true;
+        }
+
+        public static T Get<T>(object obj, string strName)
+        {
+            Type t = obj is Type ? (Type)obj : obj.GetType();
+            FieldInfo fi = t.GetField(strName, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+            return (T)fi.GetValue(obj is Type ? null : obj);
+        }
+
+        public static object Call(object obj, string strName, params object[] args)
+        {
+            MethodInfo mi = obj.GetType().GetMethod(strName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            try
+            {
+                return mi.Invoke(obj, args);
+            }
+            catch (TargetInvocationException ex)
+            {
+                throw ex.InnerException;
+            }
+        }
+
+        public static void Click(object obj, string strMenu)
+        {
+            Call(obj, strMenu, Get<object>(obj, strMenu.Replace("_Click", "")), EventArgs.Empty);
+        }
+
+        /// <summary>Finds the page control showing the given label text's box, by the label's row.</summary>
+        public static Control Beside(Control cPanel, string strLabel)
+        {
+            Control cLabel = null;
+            foreach (Control c in cPanel.Controls)
+                if (c is Label && c.Text == strLabel) cLabel = c;
+            foreach (Control c in cPanel.Controls)
+                if (!(c is Label) && cLabel != null && Math.Abs(c.Top - cLabel.Top) < 10) return c;
+            return null;
+        }
+
+        public static Control Named(Control cPanel, string strText)
+        {
+            foreach (Control c in cPanel.Controls)
+                if (c.Text == strText) return c;
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// Answers every message box shown while it lives: records its text and closes it with the
+    /// answer given, which a test may change between steps.
+    /// </summary>
+    sealed class MessageBoxes : IDisposable
+    {
+        public readonly List<string> Shown = new List<string>();
+        public DialogResult Answer;
+        private readonly Timer timCloser = new Timer();
+
+        public MessageBoxes(DialogResult drAnswer = DialogResult.OK)
+        {
+            Answer = drAnswer;
+            timCloser.Interval = 20;
+            timCloser.Tick += delegate
+            {
+                foreach (Form f in new List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
+                {
+                    if (f.GetType().Name.Contains("MessageBox") && f.Visible)
+                    {
+                        FieldInfo fi = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+                        Shown.Add(f.Text + ": " + (fi == null ? "" : (string)fi.GetValue(f)));
+                        f.DialogResult = Answer;
+                    }
+                }
+            };
+            timCloser.Start();
+        }
+
+        public string All { get { return string.Join("\n", Shown); } }
+
+        public void Dispose()
+        {
+            timCloser.Dispose();
+        }
+    }
+}
