@@ -3,23 +3,17 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
+using Xunit;
 
 namespace MDC4_GUI.Tests
 {
     /// <summary>
-    /// Test helpers: a registry of the tests' own, the main form built as Program.Main builds it,
+    /// Test helpers: the main form built as Program.Main builds it,
     /// private members reached by reflection, and message boxes answered by a timer.
     /// </summary>
     static class Gui
     {
         public static readonly string Dir = Path.GetDirectoryName(new Uri(typeof(frmGUI).Assembly.CodeBase).LocalPath);
-
-        static Gui()
-        {
-            // Mono keeps HKEY_CURRENT_USER under this folder; the tests never touch the user's own.
-            string strRegistry = Path.Combine(Path.GetTempPath(), "mdc4-tests-registry-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", strRegistry);
-        }
 
         public static void ClearRegistry()
         {
@@ -71,7 +65,9 @@ namespace MDC4_GUI.Tests
         public static T Get<T>(object obj, string strName)
         {
             Type t = obj is Type ? (Type)obj : obj.GetType();
-            FieldInfo fi = t.GetField(strName, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+            FieldInfo fi = null;
+            for (; fi == null; t = t.BaseType)
+                fi = t.GetField(strName, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
             return (T)fi.GetValue(obj is Type ? null : obj);
         }
 
@@ -109,6 +105,73 @@ namespace MDC4_GUI.Tests
             foreach (Control c in cPanel.Controls)
                 if (c.Text == strText) return c;
             return null;
+        }
+    }
+
+    /// <summary>
+    /// The controller stand-in (stubs/controller) as a child process on a path of the test's own.
+    /// </summary>
+    sealed class Controller : IDisposable
+    {
+        public readonly string Port = Path.Combine(Path.GetTempPath(), "mdc4-ctl-" + Guid.NewGuid().ToString("N"));
+        private readonly System.Diagnostics.Process prcController;
+
+        public Controller()
+        {
+            string strRoot = Gui.Dir;
+            while (!File.Exists(Path.Combine(strRoot, "stubs", "controller", "controller.py"))) strRoot = Path.GetDirectoryName(strRoot);
+            prcController = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("python3",
+                "\"" + Path.Combine(strRoot, "stubs", "controller", "controller.py") + "\" \"" + Port + "\"") { UseShellExecute = false });
+            Assert.True(Gui.WaitFor(() => File.Exists(Port), 5000), "controller stand-in did not start");
+        }
+
+        /// <summary>Starts the main form, connects to the stand-in and logs in at service level.</summary>
+        public frmGUI Connect(string strPassword = "service")
+        {
+            frmGUI fGUI = Gui.Start();
+            fGUI.Preferences.strPort = Port;
+            fGUI.LoginSettings.i16LoginLevel = 10;
+            fGUI.LoginSettings.strPassword = strPassword;
+            fGUI.LoginSettings.blnLoginRequest = true;
+            Gui.Get<MenuItem>(fGUI, "mnuConnect").PerformClick();
+            return fGUI;
+        }
+
+        public static bool Listed(frmGUI fGUI)
+        {
+            return Gui.WaitFor(() => fGUI.ssSettingState == frmGUI.teSettingState.eReadSingle, 20000);
+        }
+
+        public void Dispose()
+        {
+            if (!prcController.HasExited) prcController.Kill();
+            prcController.WaitForExit();
+            if (File.Exists(Port)) File.Delete(Port);
+        }
+    }
+
+    /// <summary>Fills in and confirms a file dialog that the program shows from its own thread.</summary>
+    static class FileDialogs
+    {
+        public static void Answer(FileDialog fdDialog, string strFile)
+        {
+            System.Threading.Thread thrAnswer = new System.Threading.Thread(() =>
+            {
+                Form fForm = null;
+                while (fForm == null || !fForm.Visible)
+                {
+                    System.Threading.Thread.Sleep(50);
+                    fForm = Gui.Get<Form>(fdDialog, "form");
+                }
+                System.Threading.Thread.Sleep(200);
+                fForm.Invoke((MethodInvoker)delegate
+                {
+                    Gui.Get<ComboBox>(fdDialog, "fileNameComboBox").Text = strFile;
+                    Gui.Get<Button>(fdDialog, "openSaveButton").PerformClick();
+                });
+            });
+            thrAnswer.IsBackground = true;
+            thrAnswer.Start();
         }
     }
 

@@ -2050,7 +2050,9 @@ namespace MDC4_GUI
                 }
                 else if (ulResult == 0x8104 && strCode.StartsWith("LOGIN", StringComparison.OrdinalIgnoreCase))
                 {
-                    // Code 0x8104 in reply to a LOGIN command is reported as a wrong password.
+                    // Code 0x8104 in reply to a LOGIN command is reported as a wrong password, and
+                    // the request ends so that LOGIN is not sent again.
+                    this.LoginSettings.blnLoginRequest = false;
                     try
                     {
                         strLineComplete = String.Format("Invalid Password");
@@ -2281,6 +2283,9 @@ namespace MDC4_GUI
             clsParameter parService = null;
             clsParameter parTab = null;
             long intCount = 5;
+            // Mono never raises SerialPort.DataReceived (mono/mono#14118), so the tick reads the
+            // port itself.
+            if (spSerial.IsOpen) spSerial_DataReceived(spSerial, null);
             if (mintCommTimeOut > 0)
             {
                 mintCommTimeOut--;
