@@ -177,7 +177,8 @@ namespace MDC4_GUI.Tests
 
     /// <summary>
     /// Answers every message box shown while it lives: records its text and closes it with the
-    /// answer given, which a test may change between steps.
+    /// answer given, which a test may change between steps. A firmware update dialog is closed
+    /// with Ok once it has ended, and its status recorded.
     /// </summary>
     sealed class MessageBoxes : IDisposable
     {
@@ -198,6 +199,12 @@ namespace MDC4_GUI.Tests
                         FieldInfo fi = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
                         Shown.Add(f.Text + ": " + (fi == null ? "" : (string)fi.GetValue(f)));
                         f.DialogResult = Answer;
+                    }
+                    else if (f is frmFirmwareUpdate && f.Visible && Gui.Get<MenuItem>(f, "mnuOk").Enabled)
+                    {
+                        // The firmware update has ended: its status is recorded and Ok closes it.
+                        Shown.Add(f.Text + ": " + Gui.Get<TextBox>(f, "txtStatus").Text);
+                        Gui.Get<MenuItem>(f, "mnuOk").PerformClick();
                     }
                 }
             };

@@ -146,7 +146,8 @@ namespace MDC4_GUI
 			txtFileName.Text = strFileName;
 			// Drops stale bytes before the handler is attached, so old output cannot be mistaken
 			// for a reply.
-			spSerial.ReadExisting();
+			// Mono's ReadExisting waits for data when none is there, so it is only called when some is.
+			if (spSerial.BytesToRead > 0) spSerial.ReadExisting();
 			spSerial.DataReceived +=new SerialDataReceivedEventHandler(SerialEvent);
 			eState = teFirmwareState.Initialise;
 		}
@@ -162,7 +163,7 @@ namespace MDC4_GUI
 
 					txtStatus.Text = frmParent.GetLanguageText("connecttotarget");
 					blnDoBinary = false;
-					spSerial.ReadExisting();
+					if (spSerial.BytesToRead > 0) spSerial.ReadExisting();
 					// Skips empty slots in the block table. At least one non-null block must
 					// exist, or the index runs past the array.
 					while (dbData[miBlock] == null)

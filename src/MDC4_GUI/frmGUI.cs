@@ -1262,7 +1262,8 @@ namespace MDC4_GUI
                         this.LoginSettings.blnLoggedIn = false;
                         spSerial.WriteLine("Logout");
                         System.Threading.Thread.Sleep(COMMUNICATION_TIMEOUT);
-						spSerial.ReadExisting();
+						// Mono's ReadExisting waits for data when none is there, so it is only called when some is.
+						if (spSerial.BytesToRead > 0) spSerial.ReadExisting();
                         spSerial.Close();
                         System.Threading.Thread.Sleep(10);
                         spSerial.DiscardInBuffer();
