@@ -3720,6 +3720,18 @@ namespace MDC4_GUI
             this.picHelp_Click(this, new EventArgs());
             base.OnHelpRequested(e);
         }
+        /// <summary>
+        /// Mono turns F1 into no help request, so off Windows the key itself asks for help;
+        /// KeyPreview brings it here from every control.
+        /// </summary>
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            if (e.KeyCode == Keys.F1 && Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                this.OnHelpRequested(new HelpEventArgs(MousePosition));
+            }
+            base.OnKeyDown(e);
+        }
 
         /// <summary>
         /// Picks a topic from the current page name with spaces replaced by underscores, or
