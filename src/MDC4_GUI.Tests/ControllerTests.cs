@@ -104,105 +104,75 @@ namespace MDC4_GUI.Tests
         [Fact]
         public void NumericEditGoesOutAndTheControllersReadBackOrErrorShows()
         {
-            using (Controller ctl = new Controller())
-            using (MessageBoxes mb = new MessageBoxes())
+            Controller.Run(DialogResult.OK, (fGUI, mb) =>
             {
-                frmGUI fGUI = ctl.Connect();
-                try
-                {
-                    Assert.True(Controller.Listed(fGUI));
-                    NumericTextBox numSpeed = (NumericTextBox)Gui.Beside(Gui.Get<Panel>(fGUI, "pnlPage"), "Open speed");
-                    numSpeed.Text = "650";
-                    Gui.Call(fGUI, "TextBox_Validation", numSpeed, new System.ComponentModel.CancelEventArgs());
-                    Assert.True(Gui.WaitFor(() => Parameter(fGUI, "OpenSpeed").Number == 650));
-                    Assert.Equal("650", numSpeed.Text);
+                NumericTextBox numSpeed = (NumericTextBox)Gui.Beside(Gui.Get<Panel>(fGUI, "pnlPage"), "Open speed");
+                numSpeed.Text = "650";
+                Gui.Call(fGUI, "TextBox_Validation", numSpeed, new System.ComponentModel.CancelEventArgs());
+                Assert.True(Gui.WaitFor(() => Parameter(fGUI, "OpenSpeed").Number == 650));
+                Assert.Equal("650", numSpeed.Text);
 
-                    numSpeed.Text = "5000";
-                    Gui.Call(fGUI, "TextBox_Validation", numSpeed, new System.ComponentModel.CancelEventArgs());
-                    Assert.True(Gui.WaitFor(() => numSpeed.Text == "650"));
-                    Assert.Contains("Error: Error 0x8101: Value out of range\nOPENSPEED Out of range", mb.Shown);
-                }
-                finally
-                {
-                    Gui.Stop(fGUI);
-                }
-            }
+                numSpeed.Text = "5000";
+                Gui.Call(fGUI, "TextBox_Validation", numSpeed, new System.ComponentModel.CancelEventArgs());
+                Assert.True(Gui.WaitFor(() => numSpeed.Text == "650"));
+                Assert.Contains("Error: Error 0x8101: Value out of range\nOPENSPEED Out of range", mb.Shown);
+            });
         }
 
         [Fact]
         public void CheckboxBitAndComboChoicesReachTheController()
         {
-            using (Controller ctl = new Controller())
-            using (MessageBoxes mb = new MessageBoxes(DialogResult.Yes))
+            Controller.Run(DialogResult.Yes, (fGUI, mb) =>
             {
-                frmGUI fGUI = ctl.Connect();
-                try
-                {
-                    Assert.True(Controller.Listed(fGUI));
-                    ComboBox cmbEscape = (ComboBox)Gui.Beside(Gui.Get<Panel>(fGUI, "pnlPage"), "Escape route");
-                    cmbEscape.SelectedIndex = 2;
-                    Assert.True(Gui.WaitFor(() => Parameter(fGUI, "EscapeRoute").Number == 2), "escape " + Parameter(fGUI, "EscapeRoute").Number);
-                    // Clearing asks first, then writes the clearing value in place of 0.
-                    cmbEscape.SelectedIndex = 0;
-                    Assert.True(Gui.WaitFor(() => Parameter(fGUI, "EscapeRoute").Number == 0), "cleared " + mb.All);
-                    Assert.Contains("Escape route: Clear the escape route?", mb.Shown);
+                ComboBox cmbEscape = (ComboBox)Gui.Beside(Gui.Get<Panel>(fGUI, "pnlPage"), "Escape route");
+                cmbEscape.SelectedIndex = 2;
+                Assert.True(Gui.WaitFor(() => Parameter(fGUI, "EscapeRoute").Number == 2), "escape " + Parameter(fGUI, "EscapeRoute").Number);
+                // Clearing asks first, then writes the clearing value in place of 0.
+                cmbEscape.SelectedIndex = 0;
+                Assert.True(Gui.WaitFor(() => Parameter(fGUI, "EscapeRoute").Number == 0), "cleared " + mb.All);
+                Assert.Contains("Escape route: Clear the escape route?", mb.Shown);
 
-                    Panel pnlPage = Page(fGUI, "mnuAdvanced", "Drive");
-                    CheckBox chkRadar = (CheckBox)Gui.Named(pnlPage, "Radar input");
-                    Assert.True(chkRadar.Checked);
-                    Assert.True(((CheckBox)Gui.Named(pnlPage, "Push button input")).Checked);
-                    // A click sets CheckState, which raises CheckStateChanged under Mono too.
-                    chkRadar.CheckState = CheckState.Unchecked;
-                    Assert.True(Gui.WaitFor(() => Parameter(fGUI, "Inputs").Number == 2), "inputs " + Parameter(fGUI, "Inputs").Number);
-                    ((CheckBox)Gui.Named(pnlPage, "Invert motor")).CheckState = CheckState.Checked;
-                    Assert.True(Gui.WaitFor(() => Parameter(fGUI, "InvertMotor").Number == 1));
-                }
-                finally
-                {
-                    Gui.Stop(fGUI);
-                }
-            }
+                Panel pnlPage = Page(fGUI, "mnuAdvanced", "Drive");
+                CheckBox chkRadar = (CheckBox)Gui.Named(pnlPage, "Radar input");
+                Assert.True(chkRadar.Checked);
+                Assert.True(((CheckBox)Gui.Named(pnlPage, "Push button input")).Checked);
+                // A click sets CheckState, which raises CheckStateChanged under Mono too.
+                chkRadar.CheckState = CheckState.Unchecked;
+                Assert.True(Gui.WaitFor(() => Parameter(fGUI, "Inputs").Number == 2), "inputs " + Parameter(fGUI, "Inputs").Number);
+                ((CheckBox)Gui.Named(pnlPage, "Invert motor")).CheckState = CheckState.Checked;
+                Assert.True(Gui.WaitFor(() => Parameter(fGUI, "InvertMotor").Number == 1));
+            });
         }
 
         [Fact]
         public void TerminalServiceModeAndCommandButtonsReachTheController()
         {
-            using (Controller ctl = new Controller())
-            using (MessageBoxes mb = new MessageBoxes(DialogResult.Yes))
+            Controller.Run(DialogResult.Yes, (fGUI, mb) =>
             {
-                frmGUI fGUI = ctl.Connect();
-                try
-                {
-                    Assert.True(Controller.Listed(fGUI));
-                    MenuItem mnuServiceMode = Gui.Get<MenuItem>(fGUI, "mnuServiceMode");
-                    ToolBarButton tbbService = Gui.Get<ToolBarButton>(fGUI, "tbbService");
-                    mnuServiceMode.PerformClick();
-                    Assert.True(Gui.WaitFor(() => mnuServiceMode.Checked));
-                    Assert.Equal(3, tbbService.ImageIndex);
-                    Gui.Call(fGUI, "tbToolBar_ButtonClick", null, new ToolBarButtonClickEventArgs(tbbService));
-                    Assert.True(Gui.WaitFor(() => !mnuServiceMode.Checked));
-                    Assert.Equal(2, tbbService.ImageIndex);
-                    Assert.Contains("Service Mode: Leave service mode?", mb.Shown);
+                MenuItem mnuServiceMode = Gui.Get<MenuItem>(fGUI, "mnuServiceMode");
+                ToolBarButton tbbService = Gui.Get<ToolBarButton>(fGUI, "tbbService");
+                mnuServiceMode.PerformClick();
+                Assert.True(Gui.WaitFor(() => mnuServiceMode.Checked));
+                Assert.Equal(3, tbbService.ImageIndex);
+                Gui.Call(fGUI, "tbToolBar_ButtonClick", null, new ToolBarButtonClickEventArgs(tbbService));
+                Assert.True(Gui.WaitFor(() => !mnuServiceMode.Checked));
+                Assert.Equal(2, tbbService.ImageIndex);
+                Assert.Contains("Service Mode: Leave service mode?", mb.Shown);
 
-                    Panel pnlPage = Page(fGUI, "mnuBasic", "Status");
-                    ((Button)Gui.Named(pnlPage, "0")).PerformClick();
-                    Assert.True(Gui.WaitFor(() => Parameter(fGUI, "Cycles").Number == 0));
-                    Gui.Call(fGUI, "tbToolBar_ButtonClick", null, new ToolBarButtonClickEventArgs(Gui.Get<ToolBarButton>(fGUI, "tbbPorter")));
-                    Assert.True(Gui.WaitFor(() => Parameter(fGUI, "Cycles").Number == 1));
+                Panel pnlPage = Page(fGUI, "mnuBasic", "Status");
+                ((Button)Gui.Named(pnlPage, "0")).PerformClick();
+                Assert.True(Gui.WaitFor(() => Parameter(fGUI, "Cycles").Number == 0));
+                Gui.Call(fGUI, "tbToolBar_ButtonClick", null, new ToolBarButtonClickEventArgs(Gui.Get<ToolBarButton>(fGUI, "tbbPorter")));
+                Assert.True(Gui.WaitFor(() => Parameter(fGUI, "Cycles").Number == 1));
 
-                    Assert.Contains("OK: OPENSPEED = 900", Terminal(fGUI, "OpenSpeed = 900", "OPENSPEED = 900"));
-                    Gui.Get<MenuItem>(fGUI, "mnuInitialise").PerformClick();
-                    Assert.Contains("OPENSPEED = 500", Terminal(fGUI, "OpenSpeed", "\nOPENSPEED = 500"));
+                Assert.Contains("OK: OPENSPEED = 900", Terminal(fGUI, "OpenSpeed = 900", "OPENSPEED = 900"));
+                Gui.Get<MenuItem>(fGUI, "mnuInitialise").PerformClick();
+                Assert.Contains("OPENSPEED = 500", Terminal(fGUI, "OpenSpeed", "\nOPENSPEED = 500"));
 
-                    pnlPage = Page(fGUI, "mnuAdvanced", "Drive");
-                    ((Button)Gui.Named(pnlPage, "Store settings in controller")).PerformClick();
-                    Assert.True(Gui.WaitFor(() => mb.Shown.Contains(": Settings stored in the controller.")));
-                }
-                finally
-                {
-                    Gui.Stop(fGUI);
-                }
-            }
+                pnlPage = Page(fGUI, "mnuAdvanced", "Drive");
+                ((Button)Gui.Named(pnlPage, "Store settings in controller")).PerformClick();
+                Assert.True(Gui.WaitFor(() => mb.Shown.Contains(": Settings stored in the controller.")));
+            });
         }
 
         [Fact]
@@ -210,13 +180,10 @@ namespace MDC4_GUI.Tests
         {
             string strFile = Path.Combine(Path.GetTempPath(), "dl-test.scs");
             File.WriteAllText(strFile, "; test\r\n[Parameters]\r\nOpenSpeed = 700\r\nCloseSpeed = 310\r\nServiceMode = 1\r\n\r\n[Values]\r\nCycles = 5\r\n");
-            using (Controller ctl = new Controller())
-            using (MessageBoxes mb = new MessageBoxes(DialogResult.Yes))
+            try
             {
-                frmGUI fGUI = ctl.Connect();
-                try
+                Controller.Run(DialogResult.Yes, (fGUI, mb) =>
                 {
-                    Assert.True(Controller.Listed(fGUI));
                     FileDialogs.Answer(Gui.Get<OpenFileDialog>(fGUI, "ofdOpenDialog"), strFile);
                     Gui.Get<MenuItem>(fGUI, "mnuOpen").PerformClick();
                     Assert.Equal(frmGUI.teSettingState.eClearEscapeRoute, fGUI.ssSettingState);
@@ -229,12 +196,11 @@ namespace MDC4_GUI.Tests
                     Assert.Contains("CLOSESPEED = 310", Terminal(fGUI, "CloseSpeed", "CLOSESPEED = 310"));
                     Assert.Contains("CONFIGURATIONNAME = \"dl-test\"", Terminal(fGUI, "ConfigurationName", "CONFIGURATIONNAME = \"dl"));
                     Assert.Contains("CYCLES = 1234", Terminal(fGUI, "Cycles", "CYCLES = 1234"));
-                }
-                finally
-                {
-                    Gui.Stop(fGUI);
-                    File.Delete(strFile);
-                }
+                });
+            }
+            finally
+            {
+                File.Delete(strFile);
             }
         }
     }

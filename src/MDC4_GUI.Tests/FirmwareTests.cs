@@ -79,13 +79,10 @@ namespace MDC4_GUI.Tests
         public void UpdateRunsFromInitialiseToCompletedAndTheControllerReportsTheNewVersion()
         {
             string strFile = MakeFirmware(0x01030007, 0x01000000, 0x200);
-            using (Controller ctl = new Controller())
-            using (MessageBoxes mb = new MessageBoxes(DialogResult.No))
+            try
             {
-                frmGUI fGUI = ctl.Connect();
-                try
+                Controller.Run(DialogResult.No, (fGUI, mb) =>
                 {
-                    Assert.True(Controller.Listed(fGUI));
                     Update(fGUI, strFile);
                     Assert.Contains("Save file: Save the current settings to a file before updating the firmware?", mb.Shown);
                     Assert.Contains("Firmware update: Target started", mb.Shown);
@@ -96,12 +93,11 @@ namespace MDC4_GUI.Tests
                     fGUI.LoginSettings.blnLoginRequest = true;
                     Gui.Get<MenuItem>(fGUI, "mnuConnect").PerformClick();
                     Assert.True(Gui.WaitFor(() => Gui.Get<clsParameterCollection>(fGUI, "colParameters").Find("SoftwareVersionEM").Present() == "v1.03.0007", 20000));
-                }
-                finally
-                {
-                    Gui.Stop(fGUI);
-                    File.Delete(strFile);
-                }
+                });
+            }
+            finally
+            {
+                File.Delete(strFile);
             }
         }
 
@@ -110,75 +106,61 @@ namespace MDC4_GUI.Tests
         {
             string strOneBlock = MakeFirmware(0x01030007, 0x01000000, 0x100);
             string strOtherHardware = MakeFirmware(0x01030007, 0x02000000, 0x200);
-            using (Controller ctl = new Controller())
-            using (MessageBoxes mb = new MessageBoxes(DialogResult.No))
+            try
             {
-                frmGUI fGUI = ctl.Connect();
-                try
+                Controller.Run(DialogResult.No, (fGUI, mb) =>
                 {
-                    Assert.True(Controller.Listed(fGUI));
                     Update(fGUI, strOneBlock);
                     Assert.Contains("Update firmware: This is not a valid firmware file.", mb.Shown);
                     Update(fGUI, strOtherHardware);
                     Assert.Contains("Firmware update: Firmware is not for this hardware", mb.Shown);
-                }
-                finally
-                {
-                    Gui.Stop(fGUI);
-                    File.Delete(strOneBlock);
-                    File.Delete(strOtherHardware);
-                }
+                });
+            }
+            finally
+            {
+                File.Delete(strOneBlock);
+                File.Delete(strOtherHardware);
             }
         }
 
         [Fact]
         public void AWrongCrcGetsNAndEndsInTheErrorState()
         {
-            using (Controller ctl = new Controller())
-            using (MessageBoxes mb = new MessageBoxes())
+            Controller.Run(DialogResult.OK, (fGUI, mb) =>
             {
-                frmGUI fGUI = ctl.Connect();
-                try
-                {
-                    Assert.True(Controller.Listed(fGUI));
-                    fGUI.ssSettingState = frmGUI.teSettingState.eFirmwareUpdate;
-                    fGUI.spSerial.Write("BOOTLOADER = 1\r\n");
-                    Gui.Pump(300);
-                    fGUI.spSerial.ReadExisting();
+                fGUI.ssSettingState = frmGUI.teSettingState.eFirmwareUpdate;
+                fGUI.spSerial.Write("BOOTLOADER = 1\r\n");
+                Gui.Pump(300);
+                fGUI.spSerial.ReadExisting();
 
-                    // An erase frame with the CRC of the program's own routine, then one byte off.
-                    frmFirmwareUpdate fFirmware = new frmFirmwareUpdate(fGUI, "x.firm", fGUI.spSerial, new clsDataBlock[1], 1);
-                    byte[] abFrame = { 0x65, 0xFA, 0x00, 0x00, 0, 0 };
-                    fFirmware.NewCRC();
-                    for (int i = 0; i < 4; i++) fFirmware.ProcessByteCRC(abFrame[i]);
-                    abFrame[4] = (byte)(fFirmware.GetCRC() >> 8);
-                    abFrame[5] = (byte)fFirmware.GetCRC();
-                    fGUI.spSerial.Write(abFrame, 0, 6);
-                    Assert.True(Gui.WaitFor(() => fGUI.spSerial.BytesToRead >= 6));
-                    Assert.Equal("ASDONE", fGUI.spSerial.ReadExisting());
-                    abFrame[5] ^= 1;
-                    fGUI.spSerial.Write(abFrame, 0, 6);
-                    Assert.True(Gui.WaitFor(() => fGUI.spSerial.BytesToRead >= 1));
-                    string strReply = fGUI.spSerial.ReadExisting();
-                    Assert.Equal("N", strReply);
+                // An erase frame with the CRC of the program's own routine, then one byte off.
+                frmFirmwareUpdate fFirmware = new frmFirmwareUpdate(fGUI, "x.firm", fGUI.spSerial, new clsDataBlock[1], 1);
+                byte[] abFrame = { 0x65, 0xFA, 0x00, 0x00, 0, 0 };
+                fFirmware.NewCRC();
+                for (int i = 0; i < 4; i++) fFirmware.ProcessByteCRC(abFrame[i]);
+                abFrame[4] = (byte)(fFirmware.GetCRC() >> 8);
+                abFrame[5] = (byte)fFirmware.GetCRC();
+                fGUI.spSerial.Write(abFrame, 0, 6);
+                Assert.True(Gui.WaitFor(() => fGUI.spSerial.BytesToRead >= 6));
+                Assert.Equal("ASDONE", fGUI.spSerial.ReadExisting());
+                abFrame[5] ^= 1;
+                fGUI.spSerial.Write(abFrame, 0, 6);
+                Assert.True(Gui.WaitFor(() => fGUI.spSerial.BytesToRead >= 1));
+                string strReply = fGUI.spSerial.ReadExisting();
+                Assert.Equal("N", strReply);
 
-                    // The update dialog takes that reply to an erase as a communication error.
-                    Type tState = typeof(frmFirmwareUpdate).GetNestedType("teFirmwareState", System.Reflection.BindingFlags.NonPublic);
-                    typeof(frmFirmwareUpdate).GetField("eState", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                        .SetValue(fFirmware, Enum.Parse(tState, "EraseAcknowledge"));
-                    typeof(frmFirmwareUpdate).GetField("strCommReceived", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                        .SetValue(fFirmware, strReply);
-                    Type tEvent = typeof(frmFirmwareUpdate).GetNestedType("teEventType", System.Reflection.BindingFlags.NonPublic);
-                    Gui.Call(fFirmware, "DoUpdateFirmware", Enum.Parse(tEvent, "eSerialReceived"));
-                    Assert.Equal("Error", Gui.Get<object>(fFirmware, "eState").ToString());
-                    Assert.Equal("Communication error", Gui.Get<TextBox>(fFirmware, "txtStatus").Text);
-                    fFirmware.Dispose();
-                }
-                finally
-                {
-                    Gui.Stop(fGUI);
-                }
-            }
+                // The update dialog takes that reply to an erase as a communication error.
+                Type tState = typeof(frmFirmwareUpdate).GetNestedType("teFirmwareState", System.Reflection.BindingFlags.NonPublic);
+                typeof(frmFirmwareUpdate).GetField("eState", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .SetValue(fFirmware, Enum.Parse(tState, "EraseAcknowledge"));
+                typeof(frmFirmwareUpdate).GetField("strCommReceived", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .SetValue(fFirmware, strReply);
+                Type tEvent = typeof(frmFirmwareUpdate).GetNestedType("teEventType", System.Reflection.BindingFlags.NonPublic);
+                Gui.Call(fFirmware, "DoUpdateFirmware", Enum.Parse(tEvent, "eSerialReceived"));
+                Assert.Equal("Error", Gui.Get<object>(fFirmware, "eState").ToString());
+                Assert.Equal("Communication error", Gui.Get<TextBox>(fFirmware, "txtStatus").Text);
+                fFirmware.Dispose();
+            });
         }
     }
 }

@@ -142,6 +142,28 @@ namespace MDC4_GUI.Tests
             return Gui.WaitFor(() => fGUI.ssSettingState == frmGUI.teSettingState.eReadSingle, 20000);
         }
 
+        /// <summary>
+        /// Runs a test on the main form once it is logged in to a stand-in of its own and has
+        /// read the listings, with message boxes answered as given.
+        /// </summary>
+        public static void Run(DialogResult drAnswer, Action<frmGUI, MessageBoxes> aTest)
+        {
+            using (Controller ctl = new Controller())
+            using (MessageBoxes mb = new MessageBoxes(drAnswer))
+            {
+                frmGUI fGUI = ctl.Connect();
+                try
+                {
+                    Assert.True(Listed(fGUI));
+                    aTest(fGUI, mb);
+                }
+                finally
+                {
+                    Gui.Stop(fGUI);
+                }
+            }
+        }
+
         public void Dispose()
         {
             if (!prcController.HasExited) prcController.Kill();

@@ -90,7 +90,9 @@ namespace MDC4_GUI.Tests
                 colParameters.Find("OpenSpeed").IsParameter = true;
                 colParameters.Find("ConfigurationName").Read("\"Hall\"");
                 colParameters.Find("ConfigurationName").IsParameter = true;
-                Assert.True((bool)Gui.Call(fGUI, "SaveToFile", strFile));
+                File.Delete(strFile);
+                FileDialogs.Answer(Gui.Get<SaveFileDialog>(fGUI, "sfdSaveDialog"), strFile);
+                Gui.Get<MenuItem>(fGUI, "mnuSaveAs").PerformClick();
                 string[] astrLines = File.ReadAllLines(strFile);
                 Assert.Equal("; Language file 'English' version: 1.0", astrLines[3]);
                 int iParameters = System.Array.IndexOf(astrLines, "[Parameters]");
