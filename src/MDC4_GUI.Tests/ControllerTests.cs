@@ -190,7 +190,8 @@ namespace MDC4_GUI.Tests
                     Assert.True(Gui.WaitFor(() => mb.Shown.Contains("Download successful: All settings were downloaded and verified."), 30000), mb.All);
                     Assert.Contains("Download: Download the settings file to the controller now?", mb.Shown);
                     Assert.Contains(": Settings stored in the controller.", mb.Shown);
-                    Assert.Equal(frmGUI.teSettingState.eGettingParameters, fGUI.ssSettingState);
+                    // Reading starts over with ShowParameters and runs through the listings again.
+                    Assert.True(Controller.Listed(fGUI));
 
                     Assert.Contains("OPENSPEED = 700", Terminal(fGUI, "OpenSpeed", "OPENSPEED = 700"));
                     Assert.Contains("CLOSESPEED = 310", Terminal(fGUI, "CloseSpeed", "CLOSESPEED = 310"));

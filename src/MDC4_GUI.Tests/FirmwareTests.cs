@@ -151,10 +151,8 @@ namespace MDC4_GUI.Tests
 
                 // The update dialog takes that reply to an erase as a communication error.
                 Type tState = typeof(frmFirmwareUpdate).GetNestedType("teFirmwareState", System.Reflection.BindingFlags.NonPublic);
-                typeof(frmFirmwareUpdate).GetField("eState", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                    .SetValue(fFirmware, Enum.Parse(tState, "EraseAcknowledge"));
-                typeof(frmFirmwareUpdate).GetField("strCommReceived", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                    .SetValue(fFirmware, strReply);
+                Gui.Set(fFirmware, "eState", Enum.Parse(tState, "EraseAcknowledge"));
+                Gui.Set(fFirmware, "strCommReceived", strReply);
                 Type tEvent = typeof(frmFirmwareUpdate).GetNestedType("teEventType", System.Reflection.BindingFlags.NonPublic);
                 Gui.Call(fFirmware, "DoUpdateFirmware", Enum.Parse(tEvent, "eSerialReceived"));
                 Assert.Equal("Error", Gui.Get<object>(fFirmware, "eState").ToString());

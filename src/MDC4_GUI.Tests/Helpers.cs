@@ -62,13 +62,23 @@ namespace MDC4_GUI.Tests
             return true;
         }
 
+        /// <summary>A field of the object's class or of a base class, private ones too.</summary>
+        static FieldInfo Field(object obj, string strName)
+        {
+            FieldInfo fi = null;
+            for (Type t = obj.GetType(); fi == null; t = t.BaseType)
+                fi = t.GetField(strName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            return fi;
+        }
+
         public static T Get<T>(object obj, string strName)
         {
-            Type t = obj is Type ? (Type)obj : obj.GetType();
-            FieldInfo fi = null;
-            for (; fi == null; t = t.BaseType)
-                fi = t.GetField(strName, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-            return (T)fi.GetValue(obj is Type ? null : obj);
+            return (T)Field(obj, strName).GetValue(obj);
+        }
+
+        public static void Set(object obj, string strName, object value)
+        {
+            Field(obj, strName).SetValue(obj, value);
         }
 
         public static object Call(object obj, string strName, params object[] args)
