@@ -115,8 +115,9 @@ public class clsLogin {
             }
 
             try {
-                if (rk.GetValueKind("Password") == Microsoft.Win32.RegistryValueKind.String) {
-                    strPassword = (string)rk.GetValue("Password");
+                // The password is kept encrypted for the current Windows user (DPAPI).
+                if (rk.GetValueKind("Password") == Microsoft.Win32.RegistryValueKind.Binary) {
+                    strPassword = System.Text.Encoding.UTF8.GetString(System.Security.Cryptography.ProtectedData.Unprotect((byte[])rk.GetValue("Password"), null, System.Security.Cryptography.DataProtectionScope.CurrentUser));
                 }
             }
             catch {
@@ -143,7 +144,7 @@ public class clsLogin {
         if (rk != null) {
             // The Int16 is widened and stored as a DWORD, matching the kind Load accepts.
             rk.SetValue("LoginLevel", i16LoginLevel, Microsoft.Win32.RegistryValueKind.DWord);
-            rk.SetValue("Password", strPassword, Microsoft.Win32.RegistryValueKind.String);
+            rk.SetValue("Password", System.Security.Cryptography.ProtectedData.Protect(System.Text.Encoding.UTF8.GetBytes(strPassword), null, System.Security.Cryptography.DataProtectionScope.CurrentUser), Microsoft.Win32.RegistryValueKind.Binary);
             rk.SetValue("SuperAllowed", (blnSuperUserAllowed?1:0), Microsoft.Win32.RegistryValueKind.DWord);
             rk.Close();
             blnResult = true;

@@ -124,6 +124,28 @@ namespace MDC4_GUI.Tests
         }
 
         [Fact]
+        public void UnansweredProbesAreSentAgainAndThenThePortIsClosedToReopen()
+        {
+            Controller.Run(DialogResult.OK, (fGUI, mb) =>
+            {
+                fGUI.ssSettingState = frmGUI.teSettingState.eFirmwareUpdate;
+                frmFirmwareUpdate fFirmware = new frmFirmwareUpdate(fGUI, "x.firm", fGUI.spSerial, new clsDataBlock[1], 1);
+                Type tState = typeof(frmFirmwareUpdate).GetNestedType("teFirmwareState", System.Reflection.BindingFlags.NonPublic);
+                Type tEvent = typeof(frmFirmwareUpdate).GetNestedType("teEventType", System.Reflection.BindingFlags.NonPublic);
+                Gui.Set(fFirmware, "eState", Enum.Parse(tState, "CheckActive"));
+                Gui.Set(fFirmware, "iCheckBootloader", 5u);
+                // Timer events only, as when the target does not answer: five probes, 5 ticks
+                // apart, and then the port is closed to be opened again.
+                for (int i = 0; i < 60 && Gui.Get<object>(fFirmware, "eState").ToString() == "CheckActive"; i++)
+                    Gui.Call(fFirmware, "DoUpdateFirmware", Enum.Parse(tEvent, "eTimer"));
+                Assert.Equal("WaitClosed", Gui.Get<object>(fFirmware, "eState").ToString());
+                Assert.Equal(0u, Gui.Get<uint>(fFirmware, "iCheckBootloader"));
+                Assert.False(fGUI.spSerial.IsOpen);
+                fFirmware.Dispose();
+            });
+        }
+
+        [Fact]
         public void AWrongCrcGetsNAndEndsInTheErrorState()
         {
             Controller.Run(DialogResult.OK, (fGUI, mb) =>

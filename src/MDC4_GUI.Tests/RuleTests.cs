@@ -15,6 +15,10 @@ namespace MDC4_GUI.Tests
         [InlineData("-2147483648", -2147483648L)]
         [InlineData("-2147483649", -9L)]
         [InlineData("345d456", -9L)]
+        [InlineData(null, -9L)]
+        [InlineData("", -9L)]
+        [InlineData("-", -9L)]
+        [InlineData(" ", -9L)]
         public void FastConvertGetInt64AcceptsDigitsInItsRange(string strValue, long lngExpected)
         {
             Assert.Equal(lngExpected, FastConvert.GetInt64(strValue, -9));

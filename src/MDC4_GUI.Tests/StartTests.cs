@@ -54,9 +54,12 @@ namespace MDC4_GUI.Tests
             frmGUI fGUI = Gui.Start();
             try
             {
+                Panel pnlPage = Gui.Get<Panel>(fGUI, "pnlPage");
+                Control[] acOld = pnlPage.Controls.Cast<Control>().ToArray();
                 MenuItem miDrive = fGUI.Menu.MenuItems[2].MenuItems[0];
                 miDrive.PerformClick();
-                Panel pnlPage = Gui.Get<Panel>(fGUI, "pnlPage");
+                // Every control of the page left is disposed, none only detached.
+                Assert.All(acOld, c => Assert.True(c.IsDisposed, c.Text));
                 Assert.Equal("Drive", Gui.Get<Label>(fGUI, "lblTitle").Text);
                 Assert.IsType<CheckBox>(Gui.Named(pnlPage, "Radar input"));
                 Assert.IsType<Button>(Gui.Named(pnlPage, "Store settings in controller"));
@@ -158,6 +161,10 @@ namespace MDC4_GUI.Tests
                 Assert.True(loginSaved.Load());
                 Assert.Equal(10, loginSaved.i16LoginLevel);
                 Assert.Equal("secret", loginSaved.strPassword);
+                // The registry holds the password encrypted, not as its text.
+                object objStored = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\SliderConfigurator").GetValue("Password");
+                Assert.IsType<byte[]>(objStored);
+                Assert.DoesNotContain("secret", System.Text.Encoding.UTF8.GetString((byte[])objStored));
 
                 Gui.Click(fLogin, "cmdLogin_Click");
                 Assert.True(fGUI.LoginSettings.blnLoginRequest);

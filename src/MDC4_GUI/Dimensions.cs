@@ -88,7 +88,7 @@ namespace MDC4_GUI
             BoxLeft = miPageWidth / 2;         //Half of page width
             BoxNoUnitWidth = BoxLeft - miScrollWidth - HeaderLeft;
             BoxUnitWidth = BoxLeft - miScrollWidth - UnitsWidth;        //Number box + Units width
-            NumberClearWidth = BoxNoUnitWidth - BoxHeight + 1;
+            NumberClearWidth = BoxNoUnitWidth - ScaleDPI(21) + 1;
             // The units label starts where the number box ends. With the example above that is 120
             // + 63 = 183.
             UnitsLeft = BoxLeft + BoxUnitWidth;

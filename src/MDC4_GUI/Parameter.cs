@@ -259,6 +259,13 @@ namespace MDC4_GUI {
             return m_strValue;
         }
 
+        /// <summary>
+        /// A copy holding the value as it is now; it shares the controls and list items.
+        /// </summary>
+        public clsParameter Copy() {
+            return (clsParameter)MemberwiseClone();
+        }
+
         public void EmptyControlList() {
             macControls = new List<object>();
         }

@@ -8,7 +8,7 @@ namespace MDC4_GUI
         /// <summary>
         /// Entry point of program
         /// </summary>
-        [MTAThread]
+        [STAThread]
         static void Main()
         {
             // Store the main form first so other forms can reach it.

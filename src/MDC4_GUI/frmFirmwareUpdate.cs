@@ -242,6 +242,7 @@ namespace MDC4_GUI
 								eState = teFirmwareState.Error;
 							}
 						}
+						else iWait--;
 					}
 					else
 					{

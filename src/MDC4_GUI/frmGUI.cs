@@ -76,8 +76,8 @@ namespace MDC4_GUI
         private clsCommandString csCommands = new clsCommandString();
         /// <summary>
         /// All known controller parameters, first from the language file and later extended with
-        /// names seen in replies or settings files. Controls, pages and the loaded download set
-        /// refer to these same objects, so a value read into one is seen everywhere.
+        /// names seen in replies or settings files. Controls and pages refer to these same objects,
+        /// so a value read into one is seen everywhere; the loaded download set holds copies.
         /// </summary>
         private clsParameterCollection colParameters = new clsParameterCollection();
         private clsNamedListCollection colNamedLists = new clsNamedListCollection();
@@ -141,7 +141,7 @@ namespace MDC4_GUI
         private clsPage mpCurrentPage;
         /// <summary>
         /// Set once a settings file has been read; the eDisconnected state then offers to download
-        /// it after the next connect.
+        /// it after the next connect. Cleared when its download has finished.
         /// </summary>
         private bool mblnParameterSetLoaded;
         /// <summary>
@@ -433,6 +433,7 @@ namespace MDC4_GUI
                         strLine = null;
                     }
                 }
+                srReader.Close();
             }
             return dbData;
         }
@@ -1415,7 +1416,7 @@ namespace MDC4_GUI
                     vControl.Control = null;
                 }
             }
-            foreach (Control C in pnlPage.Controls)
+            foreach (Control C in new ArrayList(pnlPage.Controls))
             {
                 C.Dispose();
             }
@@ -1476,7 +1477,7 @@ namespace MDC4_GUI
             }
             // The old controls are disposed by hand, because clearing the collection only detaches
             // them.
-            foreach (Control C in pnlPage.Controls)
+            foreach (Control C in new ArrayList(pnlPage.Controls))
             {
                 C.Dispose();
             }
@@ -2367,7 +2368,8 @@ namespace MDC4_GUI
                     // took effect; 10 to 13 clear EscapeRoute when the access level is 9 or more;
                     // 21 sends the loaded values; 30 to 32 restore EscapeRoute, set
                     // ConfigurationName and send Save; 33 moves on to eSetEscapeRoute. A closed
-                    // port jumps to 110, which only the default branch handles.
+                    // port jumps to 110, which only the default branch handles: after its message
+                    // the download ends disconnected, and the loaded set waits for the next connect.
                     case teSettingState.eDownloading:
                         #region Write to board 1
                         if (!spSerial.IsOpen)
@@ -2627,8 +2629,8 @@ namespace MDC4_GUI
                                 }
                                 break;
                             // Once the wait of 500 has passed, the controller is told to Save;
-                            // with the autosave preference on, AutoSave is switched back on and
-                            // the step advances.
+                            // with the autosave preference on, AutoSave is switched back on; the
+                            // step advances either way.
                             case 32:
                                 if (DownloadTimer.IsTimeOut)
                                 {
@@ -2636,8 +2638,8 @@ namespace MDC4_GUI
                                     if (Preferences.blnAutoSave)
                                     {
                                         SetParameter("AutoSave", "1");
-                                        iDownloadState++;
                                     }
+                                    iDownloadState++;
                                 }
                                 break;
                             case 33:
@@ -2656,6 +2658,8 @@ namespace MDC4_GUI
                                 break;
                             default:
                                 MessageBox.Show("Internal software error", "Software error", MessageBoxButtons.OK);
+                                iDownloadState = 0;
+                                DoConnectDisconnect(teConnectDisconnect.eDisconnect);
                                 break;
                         }
                         // Replies are processed on every tick of the download, whatever the step.
@@ -2675,9 +2679,14 @@ namespace MDC4_GUI
                         }
                         if (mcolLoadedParameter != null)
                         {
+                            // The read-back of what was just written is taken in before comparing.
+                            System.Threading.Thread.Sleep(COMMUNICATION_TIMEOUT);
+                            if (spSerial.IsOpen) spSerial_DataReceived(spSerial, null);
+                            while (ProcessLines() != eLineProcessResult.NoLine) { }
                             VerifyLoaded(mcolLoadedParameter, colParameters);
                             mcolLoadedParameter.Clear();
                             mcolLoadedParameter = null;
+                            mblnParameterSetLoaded = false;
                         }
                         if (Preferences.blnAutoSave)
                         {
@@ -3554,12 +3563,13 @@ namespace MDC4_GUI
                                     }
                                     // The file's value is read into the object colParameters
                                     // holds, so the screen and a later SaveToFile see it at once,
-                                    // and that same object is added to the download set.
+                                    // and a copy goes to the download set, which replies arriving
+                                    // meanwhile leave as the file gave it.
                                     pPar.Read(strValue);
                                     if (blnRead && strPar.IndexOf("ServiceMode", 0, StringComparison.OrdinalIgnoreCase) < 0)
                                     {
-                                        mcolLoadedParameter.Add(pPar);
                                         pPar.IsParameter = true;
+                                        mcolLoadedParameter.Add(pPar.Copy());
                                     }
                                 }
                             }

@@ -51,6 +51,7 @@ namespace MDC4_GUI
             Pen penBlack = new Pen(Color.Black, 1);
             Rectangle rectLine = new Rectangle(0, pnlTitle.Size.Height - 1, pnlTitle.Size.Width, 1);
             e.Graphics.DrawRectangle(penBlack, rectLine);
+            penBlack.Dispose();
             base.OnPaint(e);
         }
 
@@ -188,6 +189,7 @@ namespace MDC4_GUI
             Pen penBlack = new Pen(Color.Black, 1);
             Rectangle rectLine = new Rectangle(0, pnlSerial.Size.Height - 1, pnlSerial.Size.Width, 1);
             e.Graphics.DrawRectangle(penBlack, rectLine);
+            penBlack.Dispose();
             base.OnPaint(e);
 
         }
@@ -200,6 +202,7 @@ namespace MDC4_GUI
             Pen penBlack = new Pen(Color.Black, 1);
             Rectangle rectLine = new Rectangle(0, pnlLanguage.Size.Height - 1, pnlLanguage.Size.Width, 1);
             e.Graphics.DrawRectangle(penBlack, rectLine);
+            penBlack.Dispose();
             base.OnPaint(e);
         }
 

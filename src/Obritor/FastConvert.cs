@@ -43,8 +43,8 @@ namespace Obritor
         /// </example>
         public static Int64 GetInt64(string sValue, Int64 iDefault)
         {
-            // iVal stays at iDefault unless the whole string parses, so every rejection path only
-            // has to clear bChange.
+            // iVal stays at iDefault unless the whole string parses: a digit sets bChange, and
+            // every rejection path clears it, so a string without digits gives iDefault too.
             Int64 iVal = iDefault;
             Int64 i64 = 0;
             int iOffset = 0;
@@ -52,7 +52,7 @@ namespace Obritor
             // A null sValue never enters the loop, because bContinue is tested before
             // sValue.Length is read.
             bool bContinue = (sValue != null);
-            bool bChange = true;
+            bool bChange = false;
 
 
             // Only a single leading minus sign is accepted. A minus sign anywhere else counts as
@@ -71,6 +71,7 @@ namespace Obritor
                 {
                     // For example, "42" becomes (0*10+4)*10+2 = 42.
                     i64 = (i64 * 10) + (sValue[iOffset] - '0');
+                    bChange = true;
 
                     // Stopping as soon as the magnitude passes 4294967295 keeps i64 from
                     // overflowing on long digit strings.
