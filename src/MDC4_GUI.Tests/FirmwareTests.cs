@@ -123,6 +123,20 @@ namespace MDC4_GUI.Tests
             }
         }
 
+        /// <summary>Sets the update dialog's state by its name.</summary>
+        static void SetState(frmFirmwareUpdate fFirmware, string strState)
+        {
+            Type tState = typeof(frmFirmwareUpdate).GetNestedType("teFirmwareState", System.Reflection.BindingFlags.NonPublic);
+            Gui.Set(fFirmware, "eState", Enum.Parse(tState, strState));
+        }
+
+        /// <summary>Hands the update dialog one event, named as in teEventType.</summary>
+        static void Raise(frmFirmwareUpdate fFirmware, string strEvent)
+        {
+            Type tEvent = typeof(frmFirmwareUpdate).GetNestedType("teEventType", System.Reflection.BindingFlags.NonPublic);
+            Gui.Call(fFirmware, "DoUpdateFirmware", Enum.Parse(tEvent, strEvent));
+        }
+
         [Fact]
         public void UnansweredProbesAreSentAgainAndThenThePortIsClosedToReopen()
         {
@@ -130,14 +144,12 @@ namespace MDC4_GUI.Tests
             {
                 fGUI.ssSettingState = frmGUI.teSettingState.eFirmwareUpdate;
                 frmFirmwareUpdate fFirmware = new frmFirmwareUpdate(fGUI, "x.firm", fGUI.spSerial, new clsDataBlock[1], 1);
-                Type tState = typeof(frmFirmwareUpdate).GetNestedType("teFirmwareState", System.Reflection.BindingFlags.NonPublic);
-                Type tEvent = typeof(frmFirmwareUpdate).GetNestedType("teEventType", System.Reflection.BindingFlags.NonPublic);
-                Gui.Set(fFirmware, "eState", Enum.Parse(tState, "CheckActive"));
+                SetState(fFirmware, "CheckActive");
                 Gui.Set(fFirmware, "iCheckBootloader", 5u);
                 // Timer events only, as when the target does not answer: five probes, 5 ticks
                 // apart, and then the port is closed to be opened again.
                 for (int i = 0; i < 60 && Gui.Get<object>(fFirmware, "eState").ToString() == "CheckActive"; i++)
-                    Gui.Call(fFirmware, "DoUpdateFirmware", Enum.Parse(tEvent, "eTimer"));
+                    Raise(fFirmware, "eTimer");
                 Assert.Equal("WaitClosed", Gui.Get<object>(fFirmware, "eState").ToString());
                 Assert.Equal(0u, Gui.Get<uint>(fFirmware, "iCheckBootloader"));
                 Assert.False(fGUI.spSerial.IsOpen);
@@ -172,11 +184,9 @@ namespace MDC4_GUI.Tests
                 Assert.Equal("N", strReply);
 
                 // The update dialog takes that reply to an erase as a communication error.
-                Type tState = typeof(frmFirmwareUpdate).GetNestedType("teFirmwareState", System.Reflection.BindingFlags.NonPublic);
-                Gui.Set(fFirmware, "eState", Enum.Parse(tState, "EraseAcknowledge"));
+                SetState(fFirmware, "EraseAcknowledge");
                 Gui.Set(fFirmware, "strCommReceived", strReply);
-                Type tEvent = typeof(frmFirmwareUpdate).GetNestedType("teEventType", System.Reflection.BindingFlags.NonPublic);
-                Gui.Call(fFirmware, "DoUpdateFirmware", Enum.Parse(tEvent, "eSerialReceived"));
+                Raise(fFirmware, "eSerialReceived");
                 Assert.Equal("Error", Gui.Get<object>(fFirmware, "eState").ToString());
                 Assert.Equal("Communication error", Gui.Get<TextBox>(fFirmware, "txtStatus").Text);
                 fFirmware.Dispose();
