@@ -233,12 +233,12 @@ namespace MDC4_GUI
         private MenuItem mnuOpen;
         private MenuItem mnuSave;
         private MenuItem mnuSaveAs;
-        private MenuItem menuItem6;
+        private MenuItem mnuSepConnect;
         private MenuItem mnuPreferences;
         private MenuItem mnuExit;
         private MenuItem mnuAdvanced;
         private MenuItem mnuConnect;
-        private MenuItem menuItem22;
+        private MenuItem mnuSepAbout;
         private MenuItem mnuSepTop;
         private ToolBar tbToolBar;
         private ImageList ilImages;
@@ -254,13 +254,13 @@ namespace MDC4_GUI
         private MenuItem mnuTerminal;
         private SaveFileDialog sfdSaveDialog;
         private MenuItem mnuUpdateFirmware;
-        private MenuItem menuItem1;
+        private MenuItem mnuSepService;
         public SerialPort spSerial;
         private Panel pnlUpdateFirmware;
-        private Label label33;
+        private Label lblLoadingFile;
         private TextBox txtFileNameWait;
         private MenuItem mnuInitialise;
-        private Label label32;
+        private Label lblPleaseWait;
         private ToolBarButton tbbPorter;
         private ToolBarButton tbbService;
         private MenuItem mnuServiceMode;
@@ -3863,25 +3863,25 @@ namespace MDC4_GUI
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
-            System.Windows.Forms.Label label3;
+            System.Windows.Forms.Label lblCommand;
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(frmGUI));
             this.mnuMain = new System.Windows.Forms.MainMenu(this.components);
             this.mnuFile = new System.Windows.Forms.MenuItem();
             this.mnuOpen = new System.Windows.Forms.MenuItem();
             this.mnuSave = new System.Windows.Forms.MenuItem();
             this.mnuSaveAs = new System.Windows.Forms.MenuItem();
-            this.menuItem6 = new System.Windows.Forms.MenuItem();
+            this.mnuSepConnect = new System.Windows.Forms.MenuItem();
             this.mnuConnect = new System.Windows.Forms.MenuItem();
             this.mnuLogin = new System.Windows.Forms.MenuItem();
             this.mnuTerminal = new System.Windows.Forms.MenuItem();
             this.mnuPreferences = new System.Windows.Forms.MenuItem();
-            this.menuItem22 = new System.Windows.Forms.MenuItem();
+            this.mnuSepAbout = new System.Windows.Forms.MenuItem();
             this.mnuAbout = new System.Windows.Forms.MenuItem();
             this.mnuExit = new System.Windows.Forms.MenuItem();
             this.mnuBasic = new System.Windows.Forms.MenuItem();
             this.mnuSepTop = new System.Windows.Forms.MenuItem();
             this.mnuUpdateFirmware = new System.Windows.Forms.MenuItem();
-            this.menuItem1 = new System.Windows.Forms.MenuItem();
+            this.mnuSepService = new System.Windows.Forms.MenuItem();
             this.mnuServiceMode = new System.Windows.Forms.MenuItem();
             this.mnuInitialise = new System.Windows.Forms.MenuItem();
             this.mnuAdvanced = new System.Windows.Forms.MenuItem();
@@ -3902,24 +3902,24 @@ namespace MDC4_GUI
             this.timTimer = new System.Windows.Forms.Timer(this.components);
             this.sfdSaveDialog = new System.Windows.Forms.SaveFileDialog();
             this.pnlUpdateFirmware = new System.Windows.Forms.Panel();
-            this.label32 = new System.Windows.Forms.Label();
+            this.lblPleaseWait = new System.Windows.Forms.Label();
             this.txtFileNameWait = new System.Windows.Forms.TextBox();
-            this.label33 = new System.Windows.Forms.Label();
+            this.lblLoadingFile = new System.Windows.Forms.Label();
             this.pnlPage = new System.Windows.Forms.Panel();
-            label3 = new System.Windows.Forms.Label();
+            lblCommand = new System.Windows.Forms.Label();
             this.pnlTerminal.SuspendLayout();
             this.pnlTitle.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.picHelp)).BeginInit();
             this.pnlUpdateFirmware.SuspendLayout();
             this.SuspendLayout();
             // 
-            // label3
+            // lblCommand
             // 
-            label3.Location = new System.Drawing.Point(0, 7);
-            label3.Name = "label3";
-            label3.Size = new System.Drawing.Size(45, 18);
-            label3.TabIndex = 4;
-            label3.Text = "Comm.";
+            lblCommand.Location = new System.Drawing.Point(0, 7);
+            lblCommand.Name = "lblCommand";
+            lblCommand.Size = new System.Drawing.Size(45, 18);
+            lblCommand.TabIndex = 4;
+            lblCommand.Text = "Comm.";
             // 
             // mnuMain
             // 
@@ -3935,12 +3935,12 @@ namespace MDC4_GUI
             this.mnuOpen,
             this.mnuSave,
             this.mnuSaveAs,
-            this.menuItem6,
+            this.mnuSepConnect,
             this.mnuConnect,
             this.mnuLogin,
             this.mnuTerminal,
             this.mnuPreferences,
-            this.menuItem22,
+            this.mnuSepAbout,
             this.mnuAbout,
             this.mnuExit});
             this.mnuFile.Text = "File";
@@ -3964,10 +3964,10 @@ namespace MDC4_GUI
             this.mnuSaveAs.Text = "Save As";
             this.mnuSaveAs.Click += new System.EventHandler(this.mnuSaveAs_Click);
             // 
-            // menuItem6
+            // mnuSepConnect
             // 
-            this.menuItem6.Index = 3;
-            this.menuItem6.Text = "-";
+            this.mnuSepConnect.Index = 3;
+            this.mnuSepConnect.Text = "-";
             // 
             // mnuConnect
             // 
@@ -3993,10 +3993,10 @@ namespace MDC4_GUI
             this.mnuPreferences.Text = "Preferences";
             this.mnuPreferences.Click += new System.EventHandler(this.mnuPreferences_Click);
             // 
-            // menuItem22
+            // mnuSepAbout
             // 
-            this.menuItem22.Index = 8;
-            this.menuItem22.Text = "-";
+            this.mnuSepAbout.Index = 8;
+            this.mnuSepAbout.Text = "-";
             // 
             // mnuAbout
             // 
@@ -4016,7 +4016,7 @@ namespace MDC4_GUI
             this.mnuBasic.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.mnuSepTop,
             this.mnuUpdateFirmware,
-            this.menuItem1,
+            this.mnuSepService,
             this.mnuServiceMode,
             this.mnuInitialise});
             this.mnuBasic.Text = "Basic";
@@ -4033,10 +4033,10 @@ namespace MDC4_GUI
             this.mnuUpdateFirmware.Text = "Update firmware";
             this.mnuUpdateFirmware.Click += new System.EventHandler(this.mnuUpdateFirmware_Click);
             // 
-            // menuItem1
+            // mnuSepService
             // 
-            this.menuItem1.Index = 2;
-            this.menuItem1.Text = "-";
+            this.mnuSepService.Index = 2;
+            this.mnuSepService.Text = "-";
             // 
             // mnuServiceMode
             // 
@@ -4108,7 +4108,7 @@ namespace MDC4_GUI
             this.pnlTerminal.AutoScroll = true;
             this.pnlTerminal.Controls.Add(this.txtTerminal);
             this.pnlTerminal.Controls.Add(this.cmdTransmit);
-            this.pnlTerminal.Controls.Add(label3);
+            this.pnlTerminal.Controls.Add(lblCommand);
             this.pnlTerminal.Controls.Add(this.txtCommand);
             this.pnlTerminal.Enabled = false;
             this.pnlTerminal.Location = new System.Drawing.Point(0, 19);
@@ -4184,22 +4184,22 @@ namespace MDC4_GUI
             // 
             // pnlUpdateFirmware
             // 
-            this.pnlUpdateFirmware.Controls.Add(this.label32);
+            this.pnlUpdateFirmware.Controls.Add(this.lblPleaseWait);
             this.pnlUpdateFirmware.Controls.Add(this.txtFileNameWait);
-            this.pnlUpdateFirmware.Controls.Add(this.label33);
+            this.pnlUpdateFirmware.Controls.Add(this.lblLoadingFile);
             this.pnlUpdateFirmware.Location = new System.Drawing.Point(500, 19);
             this.pnlUpdateFirmware.Name = "pnlUpdateFirmware";
             this.pnlUpdateFirmware.Size = new System.Drawing.Size(240, 238);
             this.pnlUpdateFirmware.TabIndex = 1;
             this.pnlUpdateFirmware.Tag = "Update firmware";
             // 
-            // label32
+            // lblPleaseWait
             // 
-            this.label32.Location = new System.Drawing.Point(3, 69);
-            this.label32.Name = "label32";
-            this.label32.Size = new System.Drawing.Size(210, 20);
-            this.label32.TabIndex = 0;
-            this.label32.Text = "Please wait...";
+            this.lblPleaseWait.Location = new System.Drawing.Point(3, 69);
+            this.lblPleaseWait.Name = "lblPleaseWait";
+            this.lblPleaseWait.Size = new System.Drawing.Size(210, 20);
+            this.lblPleaseWait.TabIndex = 0;
+            this.lblPleaseWait.Text = "Please wait...";
             // 
             // txtFileNameWait
             // 
@@ -4209,13 +4209,13 @@ namespace MDC4_GUI
             this.txtFileNameWait.Size = new System.Drawing.Size(234, 20);
             this.txtFileNameWait.TabIndex = 1;
             // 
-            // label33
+            // lblLoadingFile
             // 
-            this.label33.Location = new System.Drawing.Point(3, 10);
-            this.label33.Name = "label33";
-            this.label33.Size = new System.Drawing.Size(100, 20);
-            this.label33.TabIndex = 2;
-            this.label33.Text = "Loading file";
+            this.lblLoadingFile.Location = new System.Drawing.Point(3, 10);
+            this.lblLoadingFile.Name = "lblLoadingFile";
+            this.lblLoadingFile.Size = new System.Drawing.Size(100, 20);
+            this.lblLoadingFile.TabIndex = 2;
+            this.lblLoadingFile.Text = "Loading file";
             // 
             // pnlPage
             // 

@@ -31,9 +31,9 @@ namespace MDC4_GUI
             this.components = new System.ComponentModel.Container();
             this.timTimer = new System.Windows.Forms.Timer(this.components);
             this.cmbLoginLevel = new System.Windows.Forms.ComboBox();
-            this.label1 = new System.Windows.Forms.Label();
+            this.lblLoginLevel = new System.Windows.Forms.Label();
             this.txtPassword = new System.Windows.Forms.TextBox();
-            this.label2 = new System.Windows.Forms.Label();
+            this.lblPassword = new System.Windows.Forms.Label();
             this.cmdLogin = new System.Windows.Forms.Button();
             this.cmdCancel = new System.Windows.Forms.Button();
             this.cmdSaveLogin = new System.Windows.Forms.Button();
@@ -52,14 +52,14 @@ namespace MDC4_GUI
             this.cmbLoginLevel.TabIndex = 0;
             this.cmbLoginLevel.SelectedIndexChanged += new System.EventHandler(this.cmbLoginLevel_SelectedIndexChanged);
             // 
-            // label1
+            // lblLoginLevel
             // 
-            this.label1.AutoSize = true;
-            this.label1.Location = new System.Drawing.Point(12, 15);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(65, 13);
-            this.label1.TabIndex = 1;
-            this.label1.Text = "Login Level:";
+            this.lblLoginLevel.AutoSize = true;
+            this.lblLoginLevel.Location = new System.Drawing.Point(12, 15);
+            this.lblLoginLevel.Name = "lblLoginLevel";
+            this.lblLoginLevel.Size = new System.Drawing.Size(65, 13);
+            this.lblLoginLevel.TabIndex = 1;
+            this.lblLoginLevel.Text = "Login Level:";
             // 
             // txtPassword
             // 
@@ -69,14 +69,14 @@ namespace MDC4_GUI
             this.txtPassword.Size = new System.Drawing.Size(152, 20);
             this.txtPassword.TabIndex = 2;
             // 
-            // label2
+            // lblPassword
             // 
-            this.label2.AutoSize = true;
-            this.label2.Location = new System.Drawing.Point(12, 43);
-            this.label2.Name = "label2";
-            this.label2.Size = new System.Drawing.Size(56, 13);
-            this.label2.TabIndex = 3;
-            this.label2.Text = "Password:";
+            this.lblPassword.AutoSize = true;
+            this.lblPassword.Location = new System.Drawing.Point(12, 43);
+            this.lblPassword.Name = "lblPassword";
+            this.lblPassword.Size = new System.Drawing.Size(56, 13);
+            this.lblPassword.TabIndex = 3;
+            this.lblPassword.Text = "Password:";
             // 
             // cmdLogin
             // 
@@ -118,9 +118,9 @@ namespace MDC4_GUI
             this.Controls.Add(this.cmdSaveLogin);
             this.Controls.Add(this.cmdCancel);
             this.Controls.Add(this.cmdLogin);
-            this.Controls.Add(this.label2);
+            this.Controls.Add(this.lblPassword);
             this.Controls.Add(this.txtPassword);
-            this.Controls.Add(this.label1);
+            this.Controls.Add(this.lblLoginLevel);
             this.Controls.Add(this.cmbLoginLevel);
             this.Name = "frmLogin";
             this.Text = "Login";
@@ -134,9 +134,9 @@ namespace MDC4_GUI
         #endregion
 
         private System.Windows.Forms.ComboBox cmbLoginLevel;
-        private System.Windows.Forms.Label label1;
+        private System.Windows.Forms.Label lblLoginLevel;
         private System.Windows.Forms.TextBox txtPassword;
-        private System.Windows.Forms.Label label2;
+        private System.Windows.Forms.Label lblPassword;
         private System.Windows.Forms.Button cmdLogin;
         private System.Windows.Forms.Button cmdCancel;
         private System.Windows.Forms.Button cmdSaveLogin;

@@ -40,12 +40,12 @@ namespace MDC4_GUI
             this.pnlLanguage = new System.Windows.Forms.Panel();
             this.cmbLanguage = new System.Windows.Forms.ComboBox();
             this.lblLanguage = new System.Windows.Forms.Label();
-            this.panel2 = new System.Windows.Forms.Panel();
+            this.pnlAutoSave = new System.Windows.Forms.Panel();
             this.chkAutoSave = new System.Windows.Forms.CheckBox();
             this.pnlSerial.SuspendLayout();
             this.pnlTitle.SuspendLayout();
             this.pnlLanguage.SuspendLayout();
-            this.panel2.SuspendLayout();
+            this.pnlAutoSave.SuspendLayout();
             this.SuspendLayout();
             // 
             // mnuMainPref
@@ -136,12 +136,12 @@ namespace MDC4_GUI
             this.lblLanguage.Size = new System.Drawing.Size(119, 17);
             this.lblLanguage.Text = "Language";
             // 
-            // panel2
+            // pnlAutoSave
             // 
-            this.panel2.Controls.Add(this.chkAutoSave);
-            this.panel2.Location = new System.Drawing.Point(3, 147);
-            this.panel2.Name = "panel2";
-            this.panel2.Size = new System.Drawing.Size(232, 55);
+            this.pnlAutoSave.Controls.Add(this.chkAutoSave);
+            this.pnlAutoSave.Location = new System.Drawing.Point(3, 147);
+            this.pnlAutoSave.Name = "pnlAutoSave";
+            this.pnlAutoSave.Size = new System.Drawing.Size(232, 55);
             // 
             // chkAutoSave
             // 
@@ -157,7 +157,7 @@ namespace MDC4_GUI
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
             this.AutoScroll = true;
             this.ClientSize = new System.Drawing.Size(240, 268);
-            this.Controls.Add(this.panel2);
+            this.Controls.Add(this.pnlAutoSave);
             this.Controls.Add(this.pnlLanguage);
             this.Controls.Add(this.pnlTitle);
             this.Controls.Add(this.pnlSerial);
@@ -170,7 +170,7 @@ namespace MDC4_GUI
             this.pnlSerial.ResumeLayout(false);
             this.pnlTitle.ResumeLayout(false);
             this.pnlLanguage.ResumeLayout(false);
-            this.panel2.ResumeLayout(false);
+            this.pnlAutoSave.ResumeLayout(false);
             this.ResumeLayout(false);
 
         }
@@ -189,7 +189,7 @@ namespace MDC4_GUI
         private System.Windows.Forms.Panel pnlLanguage;
         private System.Windows.Forms.ComboBox cmbLanguage;
         private System.Windows.Forms.Label lblLanguage;
-        private System.Windows.Forms.Panel panel2;
+        private System.Windows.Forms.Panel pnlAutoSave;
         private System.Windows.Forms.CheckBox chkAutoSave;
     }
 }
