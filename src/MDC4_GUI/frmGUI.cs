@@ -1987,7 +1987,7 @@ namespace MDC4_GUI
             clsParameter paramCurrent;
             long intValue = 0;
 			ulong ulResult = 0;
-            bool blnShowErrrorText = true;
+            bool blnShowErrorText = true;
             bool blExists = false;
             clsComboItem cmbTemp;
             //process buffer;
@@ -2021,11 +2021,11 @@ namespace MDC4_GUI
                     case 5: strErrorTxt = GetLanguageText("saverror"); break;
                     case 6: strErrorTxt = GetLanguageText("assignmenterror"); break;
                     case 7: strErrorTxt = GetLanguageText("safetyasserror"); break;
-                    case 8: strErrorTxt = GetLanguageText("unknowncommand"); blnShowErrrorText = false; break;
+                    case 8: strErrorTxt = GetLanguageText("unknowncommand"); blnShowErrorText = false; break;
                     case 9: strErrorTxt = GetLanguageText("oldfirmwareem"); break;
                     case 10: strErrorTxt = GetLanguageText("servicemodereq"); break;
                     case 11: strErrorTxt = GetLanguageText("oldfirmwareps"); break;
-                    case 12: strErrorTxt = "Access denied"; this.LoginSettings.blnLoggedIn = false; blnShowErrrorText = false; break;
+                    case 12: strErrorTxt = "Access denied"; this.LoginSettings.blnLoggedIn = false; blnShowErrorText = false; break;
                     case 0x30: strErrorTxt = GetLanguageText("i2tdrivelimited"); break;
                     case 0x31: strErrorTxt = GetLanguageText("notindigitalmode"); break;
                     default: strErrorTxt = GetLanguageText("unknownerror"); break;
@@ -2065,7 +2065,7 @@ namespace MDC4_GUI
                     }
                     MessageBox.Show(strLineComplete, GetLanguageText("error"), MessageBoxButtons.OK, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
                 }
-                else if (blnShowErrrorText)
+                else if (blnShowErrorText)
                 {
                     // The errormessage text is a format string taking the code in hex, the message
                     // and the original text; a format that doesn't fit falls back to a fixed
@@ -2847,7 +2847,7 @@ namespace MDC4_GUI
         /// </summary>
         private void VerifyLoaded(clsParameterCollection colParamLoaded, clsParameterCollection colParamRead)
         {
-            bool VeryfyOk = true;
+            bool blnVerifyOk = true;
             clsParameter parTest = new clsParameter();
             strParametersFailed = "Parameters that failed:" + System.Environment.NewLine;
             foreach (clsParameter parTab in colParamLoaded)
@@ -2858,20 +2858,20 @@ namespace MDC4_GUI
 
                     if (parTest == null)
                     {
-                        VeryfyOk = false;
+                        blnVerifyOk = false;
                         strParametersFailed = strParametersFailed + parTab.Name + " Not Found" + System.Environment.NewLine;
                     }
                     else
                     {
                         if (parTab.Number != parTest.Number)
                         {
-                            VeryfyOk = false;
+                            blnVerifyOk = false;
                             strParametersFailed = strParametersFailed + String.Format("{0} - should be {1} but is {2}\r\n", parTab.Name, parTab.Number.ToString(), parTest.Number.ToString());
                         }
                     }
                 }
             }
-            if (VeryfyOk) {
+            if (blnVerifyOk) {
                 MessageBox.Show(GetLanguageText("downloadsettingsok"), GetLanguageText("downloadsettingssucces"), MessageBoxButtons.OK, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
             } else {
                 MessageBox.Show(strParametersFailed, GetLanguageText("downloadsettingsfailed"), MessageBoxButtons.OK, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
@@ -3117,21 +3117,21 @@ namespace MDC4_GUI
         /// </summary>
         private void CheckBox_CheckStateChanged(object sender, EventArgs e)
         {
-            CheckBox cbo = (CheckBox)sender;
-            if (!gfUpdating && (cbo.Tag is clsVisual))
+            CheckBox chkCheckBox = (CheckBox)sender;
+            if (!gfUpdating && (chkCheckBox.Tag is clsVisual))
             {
                 long intNum = 0;
-                clsVisual vTemp = (clsVisual)cbo.Tag;
+                clsVisual vTemp = (clsVisual)chkCheckBox.Tag;
                 if (vTemp.Parameter.Type == eParameterTypes.Boolean)
                 {
-                    intNum = (cbo.Checked == true ? 1 : 0);
+                    intNum = (chkCheckBox.Checked == true ? 1 : 0);
                     SetParameter(vTemp.Parameter.Name, intNum.ToString());
                     return;
                 }
                 else
                 {
                     intNum = vTemp.Parameter.Number;
-                    if (cbo.Checked)
+                    if (chkCheckBox.Checked)
                     {
                         intNum = intNum | (1L << vTemp.Bit);
                     }
@@ -3658,35 +3658,35 @@ namespace MDC4_GUI
         private bool SaveToFile(string strFilename)
         {
             bool blnSaveOk = false;
-            StreamWriter sRead = null;
+            StreamWriter swWriter = null;
 
 
             try
             {
-                sRead = File.CreateText(strFilename);
-                sRead.NewLine = "\r\n";
-                sRead.WriteLine("; Controller settings file");
+                swWriter = File.CreateText(strFilename);
+                swWriter.NewLine = "\r\n";
+                swWriter.WriteLine("; Controller settings file");
                 //Write Date and time
-                sRead.WriteLine("; Created " + DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString());
+                swWriter.WriteLine("; Created " + DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString());
                 //Write version information
-                sRead.WriteLine("; GUI version: " + this.GetType().Assembly.GetName().Version.ToString());
-                sRead.WriteLine("; Language file '" + strLanguage + "' version: " + strXMLversion);
+                swWriter.WriteLine("; GUI version: " + this.GetType().Assembly.GetName().Version.ToString());
+                swWriter.WriteLine("; Language file '" + strLanguage + "' version: " + strXMLversion);
                 //Write settings
-                sRead.WriteLine(";");
-                sRead.WriteLine("[Parameters]");
+                swWriter.WriteLine(";");
+                swWriter.WriteLine("[Parameters]");
                 foreach (clsParameter p in colParameters)
                 {
                     if (p.IsParameter)
-                        sRead.WriteLine(String.Format("{0} = {1}", p.Name, p.Write()));
+                        swWriter.WriteLine(String.Format("{0} = {1}", p.Name, p.Write()));
                 }
-                sRead.WriteLine();
-                sRead.WriteLine("[Values]");
+                swWriter.WriteLine();
+                swWriter.WriteLine("[Values]");
                 foreach (clsParameter p in colParameters)
                 {
                     if (!p.IsParameter)
-                        sRead.WriteLine(String.Format("{0} = {1}", p.Name, p.Write()));
+                        swWriter.WriteLine(String.Format("{0} = {1}", p.Name, p.Write()));
                 }
-                sRead.Flush();
+                swWriter.Flush();
                 //Indicate that this was loaded.
                 mstrFileOpened = strFilename;
                 mnuSave.Enabled = true;
@@ -3698,10 +3698,10 @@ namespace MDC4_GUI
             }
             finally
             {
-                if (sRead != null)
+                if (swWriter != null)
                 {
-                    sRead.Close();
-                    sRead = null;
+                    swWriter.Close();
+                    swWriter = null;
                 }
             }
             return blnSaveOk;
