@@ -74,7 +74,7 @@ namespace MDC4_GUI
             // These must be stored before any ScaleDPI call below, because ScaleDPI reads miDPI.
             miDPI = iDPI;
             miPageWidth = iPageWidth;
-            miScrollWidth = Obritor.Win32.GetSystemMetrics(2);     // Get scrollbar width
+            miScrollWidth = Obritor.Win32.GetSystemMetrics(Obritor.Win32.SM_CXVSCROLL);     // Get scrollbar width
 
             UnitsWidth = ScaleDPI(40);
             HeaderLeft = ScaleDPI(3);

@@ -285,9 +285,9 @@ namespace MDC4_GUI
         /// </summary>
         public frmGUI()
         {
-            // System metric 2 from GetSystemMetrics; ShowPage keeps this width free on the right
-            // of labels, and it is added to the start width of the window.
-            gintScrollSize = Win32.GetSystemMetrics(2);
+            // The vertical scroll bar width; ShowPage keeps this width free on the right of labels,
+            // and it is added to the start width of the window.
+            gintScrollSize = Win32.GetSystemMetrics(Win32.SM_CXVSCROLL);
             gfUpdating = true;
             fFirmware = null;
             mfComment = new Font("Tahoma", 8f, FontStyle.Regular);
@@ -582,10 +582,10 @@ namespace MDC4_GUI
             #endregion
 
             #region Resize toolbar icons
-            // Two toolbar window messages; the second carries Scale(16) as both width and height,
-            // packed by MakeLParam.
-            Win32.SendMessage(tbToolBar.Handle, 1057u, 0, 0);
-            Win32.SendMessage(tbToolBar.Handle, 1055u, 0, Win32.MakeLParam(Scale(16), Scale(16)));
+            // The button size message carries Scale(16) as both width and height, packed by
+            // MakeLParam.
+            Win32.SendMessage(tbToolBar.Handle, Win32.TB_AUTOSIZE, 0, 0);
+            Win32.SendMessage(tbToolBar.Handle, Win32.TB_SETBUTTONSIZE, 0, Win32.MakeLParam(Scale(16), Scale(16)));
             #endregion
         }
 
@@ -2389,10 +2389,10 @@ namespace MDC4_GUI
                                 }
                                 switch (iErrorsFound)
                                 {
-                                    case 0x004C:  // Memory error found
+                                    case (int)eDoorErrors.MemoryError:  // Memory error found
                                         iDownloadState = 111;
                                         break;
-                                    case 0x005E:  // Untested Unit
+                                    case (int)eDoorErrors.UntestedUnit:  // Untested Unit
                                         iDownloadState = 112;
                                         break;
                                     default:
@@ -2414,7 +2414,7 @@ namespace MDC4_GUI
                                 if (DownloadTimer.IsTimeOut && iRetry < 10)
                                 {
                                     parAccessLevel = colParameters.Find("AccessLevel");
-                                    if (parAccessLevel.Number <= 1)
+                                    if (parAccessLevel.Number <= (int)eAccessLevel.ReadOnly)
                                     {
                                         iRetry++;
                                         SendSerial("AccessLevel\r\n");
@@ -2467,7 +2467,7 @@ namespace MDC4_GUI
                                     if (parService.Number == 1)
                                     {
                                         parAccessLevel = colParameters.Find("AccessLevel");
-                                        if (parAccessLevel.Number >= 9)
+                                        if (parAccessLevel.Number >= (int)eAccessLevel.ServiceRandom)
                                         {
                                             iDownloadState = 10;
                                         }
@@ -2969,7 +2969,7 @@ namespace MDC4_GUI
             int intUpos = 0;
             int intLpos = 0;
             miDPI = Win32.GetDeviceCaps(Win32.GetDC(System.IntPtr.Zero), Win32.LOGPIXELSY);
-            gintScrollSize = Win32.GetSystemMetrics(2);
+            gintScrollSize = Win32.GetSystemMetrics(Win32.SM_CXVSCROLL);
             Dimensions.Rescale(miDPI, ClientSize.Width);
             this.picHelp.Location = new System.Drawing.Point(ClientSize.Width - 17, picHelp.Top);
             Panel pnlTemp;
@@ -3210,7 +3210,7 @@ namespace MDC4_GUI
         /// </summary>
         private void txtCommand_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if (e.KeyChar == (char)13)
+            if (e.KeyChar == (char)Keys.Return)
             {
                 cmdTransmit_Click(cmdTransmit, new EventArgs());
                 e.Handled = true;

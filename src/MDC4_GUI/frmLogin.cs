@@ -107,12 +107,12 @@ namespace MDC4_GUI
             {
                 // Maps a stored level to a list index. It must mirror the switch in
                 // cmbLoginLevel_SelectedIndexChanged. An unknown level selects "Log in".
-                case 0: sIndex = 0; break;              //Log in
-                case 1: sIndex = 1; break;              //Read only
-                case 5: sIndex = 2; break;              //Customer
-                case 10: sIndex = 3; break;             //Service
-                case 15: sIndex = 4; break;             //Factory
-                case 31: sIndex = 5; break;             //Super
+                case (short)LoginLevel.LOG_IN: sIndex = 0; break;              //Log in
+                case (short)LoginLevel.READ_ONLY: sIndex = 1; break;              //Read only
+                case (short)LoginLevel.CUSTOMER: sIndex = 2; break;              //Customer
+                case (short)LoginLevel.SERVICE: sIndex = 3; break;             //Service
+                case (short)LoginLevel.FACTORY: sIndex = 4; break;             //Factory
+                case (short)LoginLevel.SUPER: sIndex = 5; break;             //Super
                 default: sIndex = 0; break;             //Not defined: assume log in
             }
 
@@ -160,13 +160,13 @@ namespace MDC4_GUI
             // Index -1 (nothing selected) gives 1.
             switch (cmbLoginLevel.SelectedIndex)
             {
-                case 0: LoginNew.i16LoginLevel = 0; break;      //Log in
-                case 1: LoginNew.i16LoginLevel = 1; break;      //Read only
-                case 2: LoginNew.i16LoginLevel = 5; break;      //Customer
-                case 3: LoginNew.i16LoginLevel = 10; break;     //Service
-                case 4: LoginNew.i16LoginLevel = 15; break;     //Factory
-                case 5: LoginNew.i16LoginLevel = 31; break;     //Super
-                default: LoginNew.i16LoginLevel = 1; break;     //Not defined: assume read only
+                case 0: LoginNew.i16LoginLevel = (short)LoginLevel.LOG_IN; break;      //Log in
+                case 1: LoginNew.i16LoginLevel = (short)LoginLevel.READ_ONLY; break;      //Read only
+                case 2: LoginNew.i16LoginLevel = (short)LoginLevel.CUSTOMER; break;      //Customer
+                case 3: LoginNew.i16LoginLevel = (short)LoginLevel.SERVICE; break;     //Service
+                case 4: LoginNew.i16LoginLevel = (short)LoginLevel.FACTORY; break;     //Factory
+                case 5: LoginNew.i16LoginLevel = (short)LoginLevel.SUPER; break;     //Super
+                default: LoginNew.i16LoginLevel = (short)LoginLevel.READ_ONLY; break;     //Not defined: assume read only
             }
         }
     }
