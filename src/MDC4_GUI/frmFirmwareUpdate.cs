@@ -705,7 +705,7 @@ namespace MDC4_GUI
 			uint uiVersion;
 
 			// This overload is little-endian: bData[iOffset] is the lowest byte.
-			uiVersion  = (uint)(bData[iOffset]); 
+			uiVersion  = bData[iOffset]; 
 			uiVersion += (uint)(bData[1+iOffset])<<8; 
 			uiVersion += (uint)(bData[2+iOffset])<<16; 
 			uiVersion += (uint)(bData[3+iOffset])<<24; 
@@ -844,7 +844,7 @@ namespace MDC4_GUI
 			// Table-driven CRC: the data byte is XORed with the high byte of the running value to
 			// pick a table entry, and that entry is XORed with the running value shifted left by
 			// 8. The result is truncated to 16 bits.
-			utemp = (ushort)((((byte)bData)^(byte)(wCRC>>8)) & 0xff);
+			utemp = (ushort)((bData^(byte)(wCRC>>8)) & 0xff);
 			wCRC = (ushort)((CRC_fast[utemp])^((wCRC)<<8));
 
 		}

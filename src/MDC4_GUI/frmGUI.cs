@@ -496,11 +496,11 @@ namespace MDC4_GUI
             // data bytes land at offsets 0xFE and 0xFF, and a third goes to offset 0 of the block
             // at 0x012400.
             uiBlockAddress = uiAddress & 0xFFFFFF00u;
-            clsDataBlock dBlock = dbData[(int)GetBlockIndex(uiBlockAddress)];
+            clsDataBlock dBlock = dbData[GetBlockIndex(uiBlockAddress)];
             if (dBlock == null)
             {
                 dBlock = NewDataBlock(uiBlockAddress);
-                dbData[(int)GetBlockIndex(uiBlockAddress)] = dBlock;
+                dbData[GetBlockIndex(uiBlockAddress)] = dBlock;
                 uiBlockCount = uiBlockCount + 1u;
             }
             uiOffset = uiAddress - uiBlockAddress;
@@ -509,11 +509,11 @@ namespace MDC4_GUI
                 if (uiOffset >= 256u)
                 {
                     uiBlockAddress += 256u;
-                    dBlock = dbData[(int)GetBlockIndex(uiBlockAddress)];
+                    dBlock = dbData[GetBlockIndex(uiBlockAddress)];
                     if (dBlock == null)
                     {
                         dBlock = NewDataBlock(uiBlockAddress);
-                        dbData[(int)GetBlockIndex(uiBlockAddress)] = dBlock;
+                        dbData[GetBlockIndex(uiBlockAddress)] = dBlock;
                         uiBlockCount = uiBlockCount + 1u;
                     }
                     uiOffset = 0u;
@@ -866,10 +866,9 @@ namespace MDC4_GUI
                                             pPar.Name = xtrXmlReader.Value;
                                             break;
                                         case "readonly":
-                                            // The flag is true whenever the numeric value of the
-                                            // eTriState result is not 0, so it depends on which
-                                            // enum member has the value 0.
-                                            pPar.ReadOnly = ((int)GetXMLbool(xtrXmlReader.Value) != 0 ? true : false);
+                                            // Anything but an off value, an undefined one
+                                            // included, makes the parameter read-only.
+                                            pPar.ReadOnly = GetXMLbool(xtrXmlReader.Value) != eTriState.eOff;
                                             break;
                                         case "type":
                                             switch (xtrXmlReader.Value.ToLower())
@@ -1099,7 +1098,7 @@ namespace MDC4_GUI
                                                 vControl.Bit = FastConvert.GetInt32(xtrXmlReader.Value, 0);
                                                 break;
                                             case "readonly":
-                                                vControl.ReadOnly = ((int)GetXMLbool(xtrXmlReader.Value) != 0 ? true : false);
+                                                vControl.ReadOnly = GetXMLbool(xtrXmlReader.Value) != eTriState.eOff;
                                                 break;
                                             case "column":
                                                 // Column and maxlength fall back to 1 and 6 through
@@ -1107,7 +1106,7 @@ namespace MDC4_GUI
                                                 vControl.Column = FastConvert.GetInt32(xtrXmlReader.Value, 1);
                                                 break;
                                             case "newline":
-                                                vControl.NewLine = ((int)GetXMLbool(xtrXmlReader.Value) != 0 ? true : false);
+                                                vControl.NewLine = GetXMLbool(xtrXmlReader.Value) != eTriState.eOff;
                                                 break;
                                             case "maxlength":
                                                 vControl.MaxLength = FastConvert.GetInt32(xtrXmlReader.Value, 6);
@@ -1484,7 +1483,6 @@ namespace MDC4_GUI
             pnlPage.Controls.Clear();
 
             clsPage pCurPage;
-            clsVisual vControl;
 
             // Menu texts are the page names set in LoadAndApplyLanguage, so the page is found by
             // its display name.
@@ -1497,9 +1495,7 @@ namespace MDC4_GUI
 
                 foreach (clsVisual vCon in pCurPage.List)
                 {
-                    vControl = vCon;
-
-                    switch (vControl.Type)
+                    switch (vCon.Type)
                     {
                         #region Header
                         // Headers and comments are plain labels across the panel width less a
@@ -1515,7 +1511,7 @@ namespace MDC4_GUI
                                 lblHeader.Name = vCon.Name;
                                 pnlPage.Controls.Add(lblHeader);
                                 intTop += Dimensions.HeaderVSpace;
-                                vControl.Control = lblHeader;
+                                vCon.Control = lblHeader;
                                 break;
                             }
                         #endregion
@@ -1531,7 +1527,7 @@ namespace MDC4_GUI
                                 lblHeader.Name = vCon.Name;
                                 pnlPage.Controls.Add(lblHeader);
                                 intTop += Dimensions.CommentVSpace;
-                                vControl.Control = lblHeader;
+                                vCon.Control = lblHeader;
                                 break;
                             }
                         #endregion
@@ -1586,7 +1582,7 @@ namespace MDC4_GUI
                                 pnlPage.Controls.Add(lblLabel);
                                 intTop += Dimensions.BoxVSpace;
                                 colPageParameters.AddOrSet(vCon.Parameter);
-                                vControl.Control = numBox;
+                                vCon.Control = numBox;
                                 break;
                             }
                         #endregion
@@ -1629,7 +1625,7 @@ namespace MDC4_GUI
                                 pnlPage.Controls.Add(btnButton);
                                 colPageParameters.AddOrSet(vCon.Parameter);
                                 intTop += Dimensions.BoxVSpace;
-                                vControl.Control = numBox;
+                                vCon.Control = numBox;
                                 break;
                             }
                         #endregion
@@ -1641,7 +1637,7 @@ namespace MDC4_GUI
                                 // Button1Left, column 2 at BoxLeft, and other values keep the
                                 // default button size and place. Without NewLine the next control
                                 // starts on the same row, so buttons can sit side by side.
-                                switch (vControl.Column)
+                                switch (vCon.Column)
                                 {
                                     case 1:
                                         btnButton.Size = new Size(Dimensions.Button1Width, Dimensions.ButtonHeight);
@@ -1664,7 +1660,7 @@ namespace MDC4_GUI
                                 pnlPage.Controls.Add(btnButton);
                                 if (vCon.NewLine)
                                     intTop += Dimensions.ButtonVSpace;
-                                vControl.Control = btnButton;
+                                vCon.Control = btnButton;
                                 break;
                             }
                         #endregion
@@ -1714,7 +1710,7 @@ namespace MDC4_GUI
                                 pnlPage.Controls.Add(lblLabel);
                                 intTop += Dimensions.BoxVSpace;
                                 colPageParameters.AddOrSet(vCon.Parameter);
-                                vControl.Control = txtTextBox;
+                                vCon.Control = txtTextBox;
                                 break;
                             }
                         #endregion
@@ -1783,7 +1779,7 @@ namespace MDC4_GUI
                                     intTop += Dimensions.ComboVSpace;
                                 }
                                 colPageParameters.AddOrSet(vCon.Parameter);
-                                vControl.Control = cmbComboBox;
+                                vCon.Control = cmbComboBox;
                                 break;
                             }
                         #endregion
@@ -1868,7 +1864,7 @@ namespace MDC4_GUI
                                     TelvilinCheckBox.AutoCheck = false;
                                 }
                                 colPageParameters.AddOrSet(vCon.Parameter);
-                                vControl.Control = TelvilinCheckBox;
+                                vCon.Control = TelvilinCheckBox;
                                 break;
                             }
                         #endregion
@@ -3712,12 +3708,10 @@ namespace MDC4_GUI
         /// </summary>
         private void mnuAbout_Click(object sender, EventArgs e)
         {
-            string strMsg;
             string strCaption = GetLanguageText("about");
-            strMsg = "PC";
             MessageBox.Show(
                 string.Format("Slider configurator ({0})\r\n{1} {2}\r\n(c) copyright 2019\r\n\r\n{3} '{4}' - {1} {5}",
-                strMsg, GetLanguageText("version"), this.GetType().Assembly.GetName().Version.ToString(),
+                "PC", GetLanguageText("version"), this.GetType().Assembly.GetName().Version.ToString(),
                 GetLanguageText("language"), strLanguage, strXMLversion)
                 , strCaption, MessageBoxButtons.OK, MessageBoxIcon.None, MessageBoxDefaultButton.Button1);
         }

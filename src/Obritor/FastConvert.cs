@@ -238,7 +238,7 @@ namespace Obritor
             {
 				// Upper- and lower-case hex digits are both accepted. For example, "1aF" gives
 				// 0x1AF = 431.
-				uint uit = (uint )(strValue[iOffset]);
+				uint uit = strValue[iOffset];
 
                 if(uit >= '0' && uit <= '9')
                 {
@@ -301,7 +301,7 @@ namespace Obritor
 
             while (bContinue)
             {
-				uint uit = (uint )(strValue[iOffset]);
+				uint uit = strValue[iOffset];
 
                 if(uit >= '0' && uit <= '9')
                 {
