@@ -20,6 +20,28 @@ namespace MDC4_GUI.Tests
             return Gui.Get<Panel>(fGUI, "pnlPage");
         }
 
+        /// <summary>Opens a settings file through File > Open and its dialog.</summary>
+        static void Open(frmGUI fGUI, string strFile)
+        {
+            FileDialogs.Answer(Gui.Get<OpenFileDialog>(fGUI, "ofdOpenDialog"), strFile);
+            Gui.Get<MenuItem>(fGUI, "mnuOpen").PerformClick();
+        }
+
+        /// <summary>Runs a test with a settings file of the given text, deleted afterwards.</summary>
+        static void WithSettingsFile(string strName, string strText, System.Action<string> aTest)
+        {
+            string strFile = Path.Combine(Path.GetTempPath(), strName);
+            File.WriteAllText(strFile, strText);
+            try
+            {
+                aTest(strFile);
+            }
+            finally
+            {
+                File.Delete(strFile);
+            }
+        }
+
         static string Terminal(frmGUI fGUI, string strCommand, string strExpected)
         {
             Gui.Get<MenuItem>(fGUI, "mnuTerminal").PerformClick();
@@ -178,73 +200,52 @@ namespace MDC4_GUI.Tests
         [Fact]
         public void ASettingsFileDownloadsAndTheControllerHoldsIt()
         {
-            string strFile = Path.Combine(Path.GetTempPath(), "dl-test.scs");
-            File.WriteAllText(strFile, "; test\r\n[Parameters]\r\nOpenSpeed = 700\r\nCloseSpeed = 310\r\nEscapeRoute = 2\r\nServiceMode = 1\r\n\r\n[Values]\r\nCycles = 5\r\n");
-            try
+            WithSettingsFile("dl-test.scs", "; test\r\n[Parameters]\r\nOpenSpeed = 700\r\nCloseSpeed = 310\r\nEscapeRoute = 2\r\nServiceMode = 1\r\n\r\n[Values]\r\nCycles = 5\r\n", strFile => Controller.Run(DialogResult.Yes, (fGUI, mb) =>
             {
-                Controller.Run(DialogResult.Yes, (fGUI, mb) =>
-                {
-                    fGUI.Preferences.blnAutoSave = false;
-                    FileDialogs.Answer(Gui.Get<OpenFileDialog>(fGUI, "ofdOpenDialog"), strFile);
-                    Gui.Get<MenuItem>(fGUI, "mnuOpen").PerformClick();
-                    Assert.Equal(frmGUI.teSettingState.eClearEscapeRoute, fGUI.ssSettingState);
-                    // A poll still being answered: its reply comes in while the download runs.
-                    fGUI.spSerial.Write("OpenSpeed\r\n");
-                    Assert.True(Gui.WaitFor(() => mb.Shown.Contains("Download successful: All settings were downloaded and verified."), 30000), mb.All);
-                    Assert.Contains("Download: Download the settings file to the controller now?", mb.Shown);
-                    Assert.Contains(": Settings stored in the controller.", mb.Shown);
-                    // Reading starts over with ShowParameters and runs through the listings again.
-                    Assert.True(Controller.Listed(fGUI));
+                fGUI.Preferences.blnAutoSave = false;
+                Open(fGUI, strFile);
+                Assert.Equal(frmGUI.teSettingState.eClearEscapeRoute, fGUI.ssSettingState);
+                // A poll still being answered: its reply comes in while the download runs.
+                fGUI.spSerial.Write("OpenSpeed\r\n");
+                Assert.True(Gui.WaitFor(() => mb.Shown.Contains("Download successful: All settings were downloaded and verified."), 30000), mb.All);
+                Assert.Contains("Download: Download the settings file to the controller now?", mb.Shown);
+                Assert.Contains(": Settings stored in the controller.", mb.Shown);
+                // Reading starts over with ShowParameters and runs through the listings again.
+                Assert.True(Controller.Listed(fGUI));
 
-                    Assert.Contains("OPENSPEED = 700", Terminal(fGUI, "OpenSpeed", "OPENSPEED = 700"));
-                    Assert.Contains("CLOSESPEED = 310", Terminal(fGUI, "CloseSpeed", "CLOSESPEED = 310"));
-                    Assert.Contains("ESCAPEROUTE = 2", Terminal(fGUI, "EscapeRoute", "ESCAPEROUTE = 2"));
-                    Assert.Contains("CONFIGURATIONNAME = \"dl-test\"", Terminal(fGUI, "ConfigurationName", "CONFIGURATIONNAME = \"dl"));
-                    Assert.Contains("CYCLES = 1234", Terminal(fGUI, "Cycles", "CYCLES = 1234"));
+                Assert.Contains("OPENSPEED = 700", Terminal(fGUI, "OpenSpeed", "OPENSPEED = 700"));
+                Assert.Contains("CLOSESPEED = 310", Terminal(fGUI, "CloseSpeed", "CLOSESPEED = 310"));
+                Assert.Contains("ESCAPEROUTE = 2", Terminal(fGUI, "EscapeRoute", "ESCAPEROUTE = 2"));
+                Assert.Contains("CONFIGURATIONNAME = \"dl-test\"", Terminal(fGUI, "ConfigurationName", "CONFIGURATIONNAME = \"dl"));
+                Assert.Contains("CYCLES = 1234", Terminal(fGUI, "Cycles", "CYCLES = 1234"));
 
-                    // Connecting again reads the controller; the download is not offered twice.
-                    Gui.Get<MenuItem>(fGUI, "mnuConnect").PerformClick();
-                    fGUI.LoginSettings.blnLoginRequest = true;
-                    Gui.Get<MenuItem>(fGUI, "mnuConnect").PerformClick();
-                    Assert.True(Controller.Listed(fGUI));
-                    Assert.Single(mb.Shown, "Download: Download the settings file to the controller now?");
-                });
-            }
-            finally
-            {
-                File.Delete(strFile);
-            }
+                // Connecting again reads the controller; the download is not offered twice.
+                Gui.Get<MenuItem>(fGUI, "mnuConnect").PerformClick();
+                fGUI.LoginSettings.blnLoginRequest = true;
+                Gui.Get<MenuItem>(fGUI, "mnuConnect").PerformClick();
+                Assert.True(Controller.Listed(fGUI));
+                Assert.Single(mb.Shown, "Download: Download the settings file to the controller now?");
+            }));
         }
 
         [Fact]
         public void ARefusedValueFailsVerificationAndALostPortEndsTheDownloadOnce()
         {
-            string strFile = Path.Combine(Path.GetTempPath(), "refused.scs");
-            File.WriteAllText(strFile, "[Parameters]\r\nOpenSpeed = 5000\r\n");
-            try
+            WithSettingsFile("refused.scs", "[Parameters]\r\nOpenSpeed = 5000\r\n", strFile => Controller.Run(DialogResult.Yes, (fGUI, mb) =>
             {
-                Controller.Run(DialogResult.Yes, (fGUI, mb) =>
-                {
-                    FileDialogs.Answer(Gui.Get<OpenFileDialog>(fGUI, "ofdOpenDialog"), strFile);
-                    Gui.Get<MenuItem>(fGUI, "mnuOpen").PerformClick();
-                    Assert.True(Gui.WaitFor(() => mb.All.Contains("OpenSpeed - should be 5000 but is 500"), 30000), mb.All);
-                    Assert.True(Controller.Listed(fGUI));
+                Open(fGUI, strFile);
+                Assert.True(Gui.WaitFor(() => mb.All.Contains("OpenSpeed - should be 5000 but is 500"), 30000), mb.All);
+                Assert.True(Controller.Listed(fGUI));
 
-                    // The port closing in the middle of a download ends it with one message.
-                    FileDialogs.Answer(Gui.Get<OpenFileDialog>(fGUI, "ofdOpenDialog"), strFile);
-                    Gui.Get<MenuItem>(fGUI, "mnuOpen").PerformClick();
-                    Assert.True(Gui.WaitFor(() => Gui.Get<int>(fGUI, "iDownloadState") > 0));
-                    fGUI.spSerial.Close();
-                    Assert.True(Gui.WaitFor(() => fGUI.ssSettingState == frmGUI.teSettingState.eDisconnected), mb.All);
-                    Gui.Pump(500);
-                    Assert.Single(mb.Shown, "Software error: Internal software error");
-                    Assert.Equal(0, Gui.Get<int>(fGUI, "iDownloadState"));
-                });
-            }
-            finally
-            {
-                File.Delete(strFile);
-            }
+                // The port closing in the middle of a download ends it with one message.
+                Open(fGUI, strFile);
+                Assert.True(Gui.WaitFor(() => Gui.Get<int>(fGUI, "iDownloadState") > 0));
+                fGUI.spSerial.Close();
+                Assert.True(Gui.WaitFor(() => fGUI.ssSettingState == frmGUI.teSettingState.eDisconnected), mb.All);
+                Gui.Pump(500);
+                Assert.Single(mb.Shown, "Software error: Internal software error");
+                Assert.Equal(0, Gui.Get<int>(fGUI, "iDownloadState"));
+            }));
         }
     }
 }
